@@ -74,5 +74,15 @@ namespace Welririx.Billing
 			return result  ;
 		}
 
+		/// <summary>
+		/// Initialises the search popup page with its title and the partial Route Id
+		/// </summary>
+		public Result InitView( string p_PageTitle, string p_RouteId )
+		{
+			Result result = InitView( p_RouteId ) ;
+			DefaultTitle = p_PageTitle ;
+			return result ;
+		}
+
 	}	// End Of Class
 }	// End Of Namespace

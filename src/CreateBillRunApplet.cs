@@ -559,6 +559,14 @@ namespace Welririx.Billing
 			return result;
 		}
 
+		/// <summary>
+		/// Cancel halts the run in process.
+		/// </summary>
+		public Result OnClickCancel()
+		{
+			return this.HaltBillRun();
+		}
+
 		public Result OnClickRefresh()
 		{
 			Result result = Result.Success;
@@ -605,9 +613,10 @@ namespace Welririx.Billing
 			return result;
 		}
 
-		public Result OnAccoutClassPopupClose(object oGridState)
+		public Result OnAccoutClassPopupClose(params object[] p_AccountClass)
 		{
 			Result result = Result.Success;
+			object oGridState = p_AccountClass != null && p_AccountClass.Length > 0 ? p_AccountClass[0] : null;
 			// Only the Code cell of the first selected row is used. An empty selection or a
 			// non-GridState argument is ignored.
 			if (oGridState != null && oGridState is GridState && ((GridState)oGridState).SelectedRows.Count >= 1)

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<p class="note">The run bills every account that matches all the criteria given below.</p>
