@@ -157,7 +157,8 @@ namespace Welririx.Billing
 		private void Reset()
 		{
 			billRunKey = 0;
-			RunType = BillRunType.NA;
+			// A new run is a utility run until another run type is chosen.
+			RunType = BillRunType.UtilityRun;
 			Description = NullDefault.StringDefault;
 			BillType = new BillTypeComponent();
 			Account = new Welririx.Core.Business.Account();

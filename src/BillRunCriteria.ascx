@@ -1,2 +1,2 @@
 <%@ Control Language="C#" %>
-<p class="note">The run bills every account that matches all the criteria given below.</p>
+<p class="note">Account selection</p>

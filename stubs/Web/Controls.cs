@@ -260,7 +260,6 @@ namespace Welririx.UI.Web.Controls
 
 		protected override void Render(HtmlTextWriter writer)
 		{
-			Page.RegisterRequiresPostBack(this);
 			writer.Write("<span id=\"" + ClientID + "\" class=\"radiolist\">");
 			int i = 0;
 			foreach (string[] pair in Pairs())
@@ -326,9 +325,14 @@ namespace Welririx.UI.Web.Controls
 
 		public void RaisePostDataChangedEvent() { }
 
+		protected override void OnPreRender(EventArgs e)
+		{
+			base.OnPreRender(e);
+			Page.RegisterRequiresPostBack(this);
+		}
+
 		protected override void Render(HtmlTextWriter writer)
 		{
-			Page.RegisterRequiresPostBack(this);
 			writer.Write("<span class=\"field\">");
 			Js.Caption(writer, Caption, ClientID + "_from");
 			writer.Write("<input id=\"" + ClientID + "_from\" name=\"" + UniqueID + "$from\" value=\"" + HttpUtility.HtmlAttributeEncode(From) + "\" /> to <input id=\"" + ClientID + "_to\" name=\"" + UniqueID + "$to\" value=\"" + HttpUtility.HtmlAttributeEncode(To) + "\" /></span>");

@@ -42,10 +42,10 @@ namespace Welririx.UI.Web.Controls
 		/// <summary>A return from a child applet replays the form this page last posted, so the page comes back as it was.</summary>
 		protected override NameValueCollection DeterminePostBackMode()
 		{
+			NameValueCollection posted = base.DeterminePostBackMode();
 			applet = AppletHost.Current;
-			returning = applet != null && applet.Returned != null && Request.HttpMethod == "GET";
-			if (returning && applet.SavedForm != null) return applet.SavedForm;
-			return base.DeterminePostBackMode();
+			returning = applet != null && applet.Returned != null && Request.QueryString["return"] != null;
+			return returning ? applet.SavedForm : posted;
 		}
 
 		protected override void OnInit(EventArgs e)
@@ -86,7 +86,7 @@ namespace Welririx.UI.Web.Controls
 					applet.ViewChanged = false;
 					result += applet.InitialLoadInternal();
 					TabPane pane = All().OfType<TabPane>().FirstOrDefault();
-					if (pane != null && pane.Tabs.Count > 0 && result.IsSuccess && !applet.ViewChanged)
+					if (pane != null && pane.Tabs.Count > 0 && result.IsSuccess && !result.IsNoDataFound && !applet.ViewChanged)
 						result += Invoke(pane.ClientID, pane.Tabs[0].Rule, pane.Tabs[0].ID);
 				}
 				else
@@ -133,7 +133,7 @@ namespace Welririx.UI.Web.Controls
 			VisualApplet top = AppletHost.Current;
 			if (top != applet || applet.Closed || applet.ViewChanged)
 			{
-				Response.Redirect(top == null ? AppletHost.StartPage : top.ViewUrl, false);
+				Response.Redirect(top == null ? AppletHost.StartPage : top.ViewUrl + (top.Returned != null ? "?return=1" : ""), false);
 				Context.ApplicationInstance.CompleteRequest();
 				return;
 			}
