@@ -27,6 +27,13 @@ namespace Welririx.Billing.Tests
 			return dir;
 		}
 
+		/// <summary>Points the Billing components of this process at a database file (made when missing).</summary>
+		public static void UseDatabase(string path)
+		{
+			Welririx.Core.ServerApplication.RootPath = Root;
+			Environment.SetEnvironmentVariable("BILLING_DATABASE", path);
+		}
+
 		public static string FreshDatabase()
 		{
 			return Path.Combine(Path.GetTempPath(), "billing-test-" + Guid.NewGuid().ToString("N") + ".db");
@@ -40,7 +47,10 @@ namespace Welririx.Billing.Tests
 		public string BaseUrl { get; private set; }
 		public string Database { get; private set; }
 
-		public Site()
+		public Site() : this(new Dictionary<string, string>()) { }
+
+		/// <summary>A site with settings of its own (BILLING_… environment variables).</summary>
+		protected Site(IDictionary<string, string> settings)
 		{
 			int port = FreePort();
 			Database = Repo.FreshDatabase();
@@ -50,6 +60,7 @@ namespace Welririx.Billing.Tests
 			start.EnvironmentVariables["FASTCGI_PORT"] = FreePort().ToString();
 			start.EnvironmentVariables["BILLING_DATABASE"] = Database;
 			start.EnvironmentVariables["RUN_DIR"] = Path.Combine(Path.GetTempPath(), "billing-run-" + port);
+			foreach (var setting in settings) start.EnvironmentVariables[setting.Key] = setting.Value;
 			process = Process.Start(start);
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
@@ -70,6 +81,13 @@ namespace Welririx.Billing.Tests
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			return port;
+		}
+
+		/// <summary>Runs SQL on the site's database (values as @p0, @p1, …).</summary>
+		public System.Data.DataTable Sql(string sql, params object[] args)
+		{
+			Repo.UseDatabase(Database);
+			return Welririx.Core.Data.Db.Query(sql, args);
 		}
 
 		/// <summary>A new browser session on the site.</summary>
