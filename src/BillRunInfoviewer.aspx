@@ -16,7 +16,7 @@
   <wx:Button ID="btnClose" runat="server" Text="Close" Rule="CloseView" />
 </wx:NavigationBar>
 <wx:GroupArea ID="gaBillRunHeader" runat="server">
-  <wx:Label ID="lblBillRunKey" runat="server" CssClass="runkey" />
+  <wx:Label ID="lblBillRunKey" runat="server" CssClass="runkey" /><br />
   <wx:EditBox ID="ebDescription" runat="server" Caption="Description" Enabled="false" />
   <wx:UserControlContainer ID="UCCResumeReverseUndo" runat="server" />
 </wx:GroupArea>

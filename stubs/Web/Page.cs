@@ -51,6 +51,7 @@ namespace Welririx.UI.Web.Controls
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
+			Response.Charset = "utf-8";
 			if (applet == null)
 			{
 				Response.Redirect(AppletHost.StartPage, true);
