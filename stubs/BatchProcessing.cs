@@ -353,7 +353,7 @@ namespace Welririx.Core.BatchProcessing
 			if (t.Rows.Count > 0)
 				SetControlValue("lblTaskStatus", Converter.CastToString(t.Rows[0][0]) + ": " + (BatchTaskStatus)Converter.CastToInt(t.Rows[0][1]) + ", last invocation " + (BatchTaskLastInvocationStatus)Converter.CastToInt(t.Rows[0][2]));
 			Grid grid = FindControl<Grid>("grdLog");
-			return grid == null ? Result.Success : grid.AddData(Db.Query("SELECT LogDateTime, Message FROM BatchLog WHERE TaskKey = @p0 ORDER BY LogKey", taskKey));
+			return grid == null ? Result.Success : grid.AddData(Db.Query("SELECT LogDateTime, Message FROM BatchLog WHERE TaskKey = @p0 ORDER BY BatchLogKey", taskKey));
 		}
 	}
 }

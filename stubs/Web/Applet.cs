@@ -126,6 +126,7 @@ namespace Welririx.UI.Web
 		internal object[] Returned;
 		internal EventDelegate ReturnCallback;
 		internal NameValueCollection SavedForm;
+		internal System.Web.UI.Pair SavedState;
 		internal string ViewUrl;
 		internal bool ViewChanged;
 		internal bool Closed;
@@ -215,7 +216,6 @@ namespace Welririx.UI.Web
 
 		internal Result CallChildApplet(string moniker, EventDelegate callback, object[] args, Action<VisualApplet> beforeInit)
 		{
-			if (Page != null && Page.IsPostBack) SavedForm = new NameValueCollection(Page.PostedForm);
 			AppletHost.Create(moniker, this, callback, args, beforeInit);
 			return Result.Success;
 		}

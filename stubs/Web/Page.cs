@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.UI.Web.Events;
@@ -39,7 +40,52 @@ namespace Welririx.UI.Web.Controls
 			return Result.Success;
 		}
 
-		/// <summary>A return from a child applet replays the form this page last posted, so the page comes back as it was.</summary>
+		private PageStatePersister persister;
+		private bool keepForReturn;
+
+		protected override PageStatePersister PageStatePersister
+		{
+			get { return persister ?? (persister = new ReturnStatePersister(this)); }
+		}
+
+		/// <summary>Keeps the state of a page that started a child applet with its applet, for the return.</summary>
+		private class ReturnStatePersister : HiddenFieldPageStatePersister
+		{
+			private readonly Page page;
+			public ReturnStatePersister(Page page) : base(page) { this.page = page; }
+
+			public override void Load()
+			{
+				Pair saved = page.returning ? page.applet.SavedState : null;
+				if (saved == null) { base.Load(); return; }
+				ControlState = saved.First;
+				ViewState = saved.Second;
+			}
+
+			public override void Save()
+			{
+				if (page.keepForReturn) page.applet.SavedState = new Pair(ControlState, ViewState);
+				base.Save();
+			}
+		}
+
+		/// <summary>What the browser would post for the page's inputs as they stand.</summary>
+		private NameValueCollection FormOfControls()
+		{
+			var form = new NameValueCollection();
+			foreach (Control c in All())
+			{
+				WebControl input = c as WebControl;
+				if (input == null || !input.Visible || !input.Enabled) continue;
+				if (c is EditBox) form[c.UniqueID] = ((EditBox)c).Text;
+				else if (c is System.Web.UI.WebControls.CheckBox) { if (((System.Web.UI.WebControls.CheckBox)c).Checked) form[c.UniqueID] = "on"; }
+				else if (c is DropDownBox || c is RadioList) form[c.UniqueID] = Converter.CastToString(((IValueControl)c).Value);
+				else if (c is SearchRange) { form[c.UniqueID + "$from"] = ((SearchRange)c).From; form[c.UniqueID + "$to"] = ((SearchRange)c).To; }
+			}
+			return form;
+		}
+
+		/// <summary>A return from a child applet posts the page as it stood when the child started, so it comes back as it was.</summary>
 		protected override NameValueCollection DeterminePostBackMode()
 		{
 			NameValueCollection posted = base.DeterminePostBackMode();
@@ -78,7 +124,7 @@ namespace Welririx.UI.Web.Controls
 				{
 					object[] returned = applet.Returned;
 					EventDelegate callback = applet.ReturnCallback;
-					applet.Returned = null; applet.ReturnCallback = null; applet.SavedForm = null;
+					applet.Returned = null; applet.ReturnCallback = null; applet.SavedForm = null; applet.SavedState = null;
 					WriteBoundInputs();
 					if (callback != null) result += callback(returned);
 				}
@@ -132,6 +178,13 @@ namespace Welririx.UI.Web.Controls
 		{
 			base.OnPreRenderComplete(e);
 			VisualApplet top = AppletHost.Current;
+			if (top != null && top.Parent == applet && !applet.Closed && !applet.ViewChanged)
+			{
+				foreach (Control c in All().ToList()) ShowBoundValue(c);
+				foreach (Command command in commands) command.Apply(this);
+				applet.SavedForm = FormOfControls();
+				keepForReturn = true;
+			}
 			if (top != applet || applet.Closed || applet.ViewChanged)
 			{
 				Response.Redirect(top == null ? AppletHost.StartPage : top.ViewUrl + (top.Returned != null ? "?return=1" : ""), false);
