@@ -34,17 +34,15 @@ namespace Welririx.Search
 		private DBOperativeCollection initial = new DBOperativeCollection();
 		private bool searchOnLoad;
 		internal string ControlUrl { get; private set; }
-		internal bool IsPopup { get; private set; }
 
 		public string DefaultTitle { get { return WindowTitle; } set { WindowTitle = value; } }
 
 		protected Result InitView(bool p_bIsPopup, string p_sUrl) { return InitView(p_bIsPopup, false, p_sUrl, null); }
 		protected Result InitView(bool p_bIsPopup, bool p_bSearchOnLoad, string p_sUrl) { return InitView(p_bIsPopup, p_bSearchOnLoad, p_sUrl, null); }
 
-		/// <summary>Shows the search control at url with the initial conditions; a popup searches at once when asked to.</summary>
+		/// <summary>Shows the search control at url with the initial conditions, searching at once when asked to.</summary>
 		protected Result InitView(bool p_bIsPopup, bool p_bSearchOnLoad, string p_sUrl, DBOperativeCollection p_Initial)
 		{
-			IsPopup = p_bIsPopup;
 			searchOnLoad = p_bSearchOnLoad;
 			ControlUrl = p_sUrl;
 			initial = p_Initial ?? new DBOperativeCollection();
