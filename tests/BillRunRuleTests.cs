@@ -11,14 +11,8 @@ namespace Welririx.Billing.Tests
 	/// The Billing rules behind the infoviewer, called directly on a fresh database. Its reference rows:
 	/// cycle C1 holds accounts 2 (charges 45.50 + 12.25), 3 (38.00) and 4 (no charge).
 	/// </summary>
-	public class BillRunRuleTests : IDisposable
+	public class BillRunRuleTests : FreshDatabaseTests
 	{
-		private readonly string database = Repo.FreshDatabase();
-
-		public BillRunRuleTests() { Repo.UseDatabase(database); }
-
-		public void Dispose() { File.Delete(database); }
-
 		/// <summary>A run of cycle C1 calculated at once, without schedule.</summary>
 		private static IBillRun Processed(bool post = false)
 		{

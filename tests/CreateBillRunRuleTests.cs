@@ -10,14 +10,8 @@ using Xunit;
 namespace Welririx.Billing.Tests
 {
 	/// <summary>The Billing rules that Create Bill Run rests on, called directly, each test on a fresh database.</summary>
-	public class CreateBillRunRuleTests : IDisposable
+	public class CreateBillRunRuleTests : FreshDatabaseTests
 	{
-		private readonly string database = Repo.FreshDatabase();
-
-		public CreateBillRunRuleTests() { Repo.UseDatabase(database); }
-
-		public void Dispose() { File.Delete(database); }
-
 		[Fact]
 		public void LoadBillTypes_FindsByNameWithoutCaseAndByFamily_NoneIsAnyFamily_Filter3LeavesOutInterimAndInactive()
 		{

@@ -40,6 +40,14 @@ namespace Welririx.Billing.Tests
 		}
 	}
 
+	/// <summary>Base of the rule tests: each test on a fresh database.</summary>
+	public abstract class FreshDatabaseTests : IDisposable
+	{
+		private readonly string database = Repo.FreshDatabase();
+		protected FreshDatabaseTests() { Repo.UseDatabase(database); }
+		public void Dispose() { File.Delete(database); }
+	}
+
 	/// <summary>The real site, started by the start script on a free port with a fresh database.</summary>
 	public class Site : IDisposable
 	{
