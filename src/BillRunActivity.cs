@@ -62,19 +62,12 @@ namespace Welririx.Billing
 	}
 
 	/// <summary>The activities of a bill run, ordered by start time then key.</summary>
-	public class BillRunActivityCollection : Component, IBillRunActivityCollection, ICollection, IComponentCollection
+	public class BillRunActivityCollection : ComponentCollection<IBillRunActivity>, IBillRunActivityCollection
 	{
-		private readonly List<IBillRunActivity> items = new List<IBillRunActivity>();
 
 		/// <summary>The bill run key.</summary>
 		public int BillRun { get; set; }
 		protected override int Key { get { return BillRun; } set { BillRun = value; } }
-		public int Count { get { return items.Count; } }
-		public object this[int index] { get { return items[index]; } }
-		public object SyncRoot { get { return items; } }
-		public bool IsSynchronized { get { return false; } }
-		public void CopyTo(Array array, int index) { ((ICollection)items).CopyTo(array, index); }
-		public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
 
 		public Result LoadBillRunActivityCollection(int p_iBillRunKey)
 		{
@@ -100,12 +93,12 @@ namespace Welririx.Billing
 		private Result Load(string where, object[] args)
 		{
 			Result result = Result.Success;
-			items.Clear();
+			Items.Clear();
 			foreach (DataRow row in Db.Query(BillRunActivity.Select + where + " ORDER BY a.StartDateTime, a.BillRunActivityKey", args).Rows)
 			{
 				BillRunActivity activity = new BillRunActivity { AutoLoad = false, UserInfo = UserInfo };
 				activity.Fill(row);
-				items.Add(activity);
+				Items.Add(activity);
 			}
 			// An empty list is a success: callers test Count, and a NoDataFound here would read as
 			// "run not found" to the infoviewer.

@@ -66,17 +66,10 @@ namespace Welririx.Billing
 	}
 
 	/// <summary>Bill types found by name, family, interim flag and status (never the key-1 null row).</summary>
-	public class BillTypeCollection : Component, IBillTypeCollection, ICollection, IComponentCollection
+	public class BillTypeCollection : ComponentCollection<IBillType>, IBillTypeCollection
 	{
-		private readonly List<IBillType> items = new List<IBillType>();
 
 		protected override int Key { get { return 0; } set { } }
-		public int Count { get { return items.Count; } }
-		public object this[int index] { get { return items[index]; } }
-		public object SyncRoot { get { return items; } }
-		public bool IsSynchronized { get { return false; } }
-		public void CopyTo(Array array, int index) { ((ICollection)items).CopyTo(array, index); }
-		public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
 
 		/// <summary>Family None means any family.</summary>
 		public Result LoadBillTypes(string p_sBillType, BillingFamily p_eFamily, int p_iFilter)
@@ -130,16 +123,16 @@ namespace Welririx.Billing
 		private Result Load(string where, List<object> args)
 		{
 			Result result = Result.Success;
-			items.Clear();
+			Items.Clear();
 			foreach (DataRow row in Db.Query("SELECT " + BillTypeComponent.Columns + " FROM BillType WHERE BillTypeKey > 1" + where + " ORDER BY BillTypeKey", args.ToArray()).Rows)
 			{
 				BillTypeComponent billType = BillTypeComponent.FromRow(row);
 				billType.UserInfo = UserInfo;
 				billType.AutoLoad = true;
-				items.Add(billType);
+				Items.Add(billType);
 			}
 			IsLoaded = true;
-			if (items.Count == 0)
+			if (Items.Count == 0)
 			{
 				result += Result.NoDataFound;
 			}

@@ -282,6 +282,18 @@ namespace Welririx.Core.Business
 		}
 	}
 
+	/// <summary>Base of a collection component: its items, counted, indexed and enumerated.</summary>
+	public abstract class ComponentCollection<T> : Component, System.Collections.ICollection, IComponentCollection
+	{
+		protected readonly List<T> Items = new List<T>();
+		public int Count { get { return Items.Count; } }
+		public object this[int index] { get { return Items[index]; } }
+		public object SyncRoot { get { return Items; } }
+		public bool IsSynchronized { get { return false; } }
+		public void CopyTo(Array array, int index) { ((System.Collections.ICollection)Items).CopyTo(array, index); }
+		public System.Collections.IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
+	}
+
 	/// <summary>A code from a code table (cycle, account class, area, billing status).</summary>
 	public class ComponentCode : IComponentCode
 	{
