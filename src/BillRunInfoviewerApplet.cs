@@ -2506,13 +2506,12 @@ namespace Welririx.Billing
                     else
                     {
                         result += billRun.UndoBillRun();
-                        // On code 2519029 the result is replaced by the message box result, which
-                        // drops the failure.
+                        // On code 2519029 the message is shown and the failure is kept for the caller.
                         if (!result.IsSuccess && result.Code == 2519029L)
                         {
                             var message = "TransferUndo";
                             result += LoadLocalString(ref message, message);
-                            result = OpenMessageBox(
+                            result += OpenMessageBox(
                                    message);
                         }
                     }
@@ -3475,7 +3474,7 @@ namespace Welririx.Billing
                 {
                     //Updating billrun key.
                     task.Condition = billRunKey.ToString();
-                    task.Update();
+                    result += task.Update();
 
                     schedule.Task.TaskKey = task.TaskKey;
                     schedule.TimeSchedule.TimeScheduleKey = timeSchTaskKey;
@@ -3485,10 +3484,13 @@ namespace Welririx.Billing
                     schedule.Server.ServerKey = GetServer();
                     schedule.ScheduleStatus = BatchScheduleStatus.Active;
                     result += schedule.Add();
-                    BatchManagerProxy.EnqueueWelririxBatchTask(schedule);
-                    result = CallChildApplet(
-                       "Welririx.Core.BatchProcessing.BatchManagerStatusApplet", null,
-                   schedule.Task.TaskKey, schedule.Server.ServerKey, true);
+                    if (result.IsSuccess)
+                    {
+                        BatchManagerProxy.EnqueueWelririxBatchTask(schedule);
+                        result += CallChildApplet(
+                           "Welririx.Core.BatchProcessing.BatchManagerStatusApplet", null,
+                       schedule.Task.TaskKey, schedule.Server.ServerKey, true);
+                    }
                 }
             }
             return result;
@@ -3503,9 +3505,9 @@ namespace Welririx.Billing
             Int32 serverK = 0;
             //get collection of servers
             IServerCollection serverColl = ServerApplication.NewComponent("Welririx.Core.BatchProcessing.ServerCollection", this.CurrentUser) as IServerCollection;
-            serverColl.Load();
             if (serverColl != null)
             {
+                serverColl.Load();
                 //Get the default server from the server collection
                 foreach (IServer server in serverColl)
                 {
@@ -3516,7 +3518,7 @@ namespace Welririx.Billing
                     }
                 }
                 //If default server not found then get the first available server from the collection.
-                if (serverK == 0)
+                if (serverK == 0 && serverColl.Cast<IServer>().Any())
                 {
                     // When no server is marked default, the first server in the collection is
                     // used.

@@ -256,9 +256,7 @@ namespace Welririx.Billing
             if (p_BillType != null && p_BillType.Length > 0)
             {
                 GridState gs = p_BillType[0] as GridState;
-                // A non-GridState first argument makes gs null here, so callers must always pass a
-                // GridState.
-                if (gs.SelectedRows.Count > 0)
+                if (gs != null && gs.SelectedRows.Count > 0)
                 {
                     // first row only
                     GridState.GridRow gsrow = gs.SelectedRows[0];
@@ -318,10 +316,8 @@ namespace Welririx.Billing
 
             if (p_SelectedRoute != null && p_SelectedRoute.Length > 0)
             {
-                // A direct cast, so a first argument of another type throws instead of being
-                // skipped.
-                GridState gsDetail = (GridState)p_SelectedRoute[0];
-                if (gsDetail.SelectedRows.Count > 0)
+                GridState gsDetail = p_SelectedRoute[0] as GridState;
+                if (gsDetail != null && gsDetail.SelectedRows.Count > 0)
                 {
                     GridState.GridRow gsrowMRU = gsDetail.SelectedRows[0];
                     // The cell name "Route.RouteId" must match the bind in the route search grid.

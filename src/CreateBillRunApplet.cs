@@ -309,7 +309,7 @@ namespace Welririx.Billing
 			if(p_BillType != null && p_BillType.Length > 0)
 			{
 				GridState gridstate = p_BillType[0] as GridState;
-                if (gridstate.SelectedRows.Count > 0)
+                if (gridstate != null && gridstate.SelectedRows.Count > 0)
 				{
 					result += this.LoadSelectedBillType(ref gridstate);
 				}
@@ -406,7 +406,7 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 			bool p_Valid = true;
-			this.ValidateBillType(out p_Valid);
+			result += this.ValidateBillType(out p_Valid);
 			return result;
 		}
 
@@ -636,7 +636,7 @@ namespace Welririx.Billing
 				GridState state = p_SelectedRoute[0] as GridState;
 				int routeKey = NullDefault.IntDefault;
 				// The route key is taken from the "Route.RouteKey" cell of the first selected row.
-				if (state.SelectedRows.Count > 0)
+				if (state != null && state.SelectedRows.Count > 0)
 				{
 					routeKey = Converter.CastToInt(state.SelectedRows[0].Cells["Route.RouteKey"].Value);
 					IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
