@@ -11,7 +11,7 @@ namespace Welririx.Billing.Tests
 		public LargeRunSite() : base(new Dictionary<string, string> { { "BILLING_LARGEBILLRUNLIMIT", "0" } }) { }
 	}
 
-	/// <summary>Bill Run Infoviewer actions through the site: generate, cancel, refresh, resume, reverse, undo, schedule inputs (I6–I11, I14).</summary>
+	/// <summary>Bill Run Infoviewer actions through the site: generate, cancel, refresh, resume, reverse, undo, schedule inputs.</summary>
 	public class BillRunInfoviewerActionTests : IClassFixture<Site>
 	{
 		private readonly Site site;
@@ -19,7 +19,7 @@ namespace Welririx.Billing.Tests
 		public BillRunInfoviewerActionTests(Site site) { this.site = site; }
 
 		[Fact]
-		public void I6_GenerateRunsNowOrSchedulesTheChosenActivities()
+		public void GenerateRunsNowOrSchedulesTheChosenActivities()
 		{
 			int run = site.NewRun("Generate run");
 			Browser b = site.Open(run);
@@ -50,7 +50,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I7_CancelHaltsOnlyARunInProcess()
+		public void CancelHaltsOnlyARunInProcess()
 		{
 			int run = site.NewRun("Cancel run");
 			Browser b = site.Open(run);
@@ -68,7 +68,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I8_RefreshShowsScheduledThenTheFinishedStatus()
+		public void RefreshShowsScheduledThenTheFinishedStatus()
 		{
 			site.Sql("INSERT INTO Charge (AccountKey, Description, Amount, ChargeDate) VALUES (2, 'Water usage', 5, '2026-11-01')");
 			Browser b = site.Browser();
@@ -96,7 +96,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I9_ResumeBillsTheAccountsLeftOfAHaltedRun()
+		public void ResumeBillsTheAccountsLeftOfAHaltedRun()
 		{
 			int run = site.NewRun("Resume run");
 			Assert.Equal("lblUndo", site.Open(run).Links());
@@ -113,7 +113,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I10_ReverseReversesThePostedBillsAndHidesTheLinks()
+		public void ReverseReversesThePostedBillsAndHidesTheLinks()
 		{
 			int run = site.NewRun("Reverse run", post: true);
 			Browser b = site.Open(run);
@@ -128,7 +128,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I11_UndoRemovesTheBillsAndDisablesTheButtons()
+		public void UndoRemovesTheBillsAndDisablesTheButtons()
 		{
 			int run = site.NewRun("Undo run");
 			string charges = string.Join(",", site.Column("SELECT ChargeKey FROM Charge WHERE BillKey IN (SELECT BillKey FROM Bill WHERE BillRunKey = @p0)", run));
@@ -143,7 +143,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I14_ActivityCheckBoxesAndProcessingMethodEnableTheScheduleInputs()
+		public void ActivityCheckBoxesAndProcessingMethodEnableTheScheduleInputs()
 		{
 			Browser b = site.Open(site.NewRun("Inputs run"));
 			foreach (var box in new[] { "chkCalculateBill:OnClickRecalculate", "chkRefreshBillMail:OnClickRefresh", "chkPostBills:OnClickPost", "chkOutputBill:OnClickOutput" })
@@ -169,7 +169,7 @@ namespace Welririx.Billing.Tests
 			public LargeRuns(LargeRunSite site) { this.site = site; }
 
 			[Fact]
-			public void I10_ReverseOfALargeRunRunsTheReverseBillRunTask()
+			public void ReverseOfALargeRunRunsTheReverseBillRunTask()
 			{
 				int run = site.NewRun("Large reverse", post: true);
 				Browser b = site.Open(run);
@@ -184,7 +184,7 @@ namespace Welririx.Billing.Tests
 			}
 
 			[Fact]
-			public void I11_UndoOfALargeRunRunsTheUndoBillRunTask()
+			public void UndoOfALargeRunRunsTheUndoBillRunTask()
 			{
 				int run = site.NewRun("Large undo");
 				Browser b = site.Open(run);

@@ -57,7 +57,7 @@ namespace Welririx.Billing.Tests
 		}
 	}
 
-	/// <summary>Bill Run Infoviewer through the site: opening, tabs, history and Next/Previous (I1–I5, I12, I13).</summary>
+	/// <summary>Bill Run Infoviewer through the site: opening, tabs, history and Next/Previous.</summary>
 	public class BillRunInfoviewerTests : IClassFixture<Site>
 	{
 		private readonly Site site;
@@ -65,7 +65,7 @@ namespace Welririx.Billing.Tests
 		public BillRunInfoviewerTests(Site site) { this.site = site; }
 
 		[Fact]
-		public void I1_OpensByKeyWithTheLinksItsStateAllows()
+		public void OpensByKeyWithTheLinksItsStateAllows()
 		{
 			int posted = site.NewRun("Posted run", post: true);
 			Browser b = site.Open(posted);
@@ -82,7 +82,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I2_StatusTabShowsActivitiesTotalsExceptionsAndParameters()
+		public void StatusTabShowsActivitiesTotalsExceptionsAndParameters()
 		{
 			int run = site.NewRun("Status run");
 			Browser b = site.Open(run);
@@ -103,7 +103,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I3_BillsTabListsTheRunsBills()
+		public void BillsTabListsTheRunsBills()
 		{
 			int run = site.NewRun("Bills run");
 			Browser b = site.Open(run);
@@ -115,7 +115,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I4_ExceptionsTabContinueBillsTheSelectedAccount()
+		public void ExceptionsTabContinueBillsTheSelectedAccount()
 		{
 			int run = site.NewRun("Exception run");
 			Browser b = site.Open(run);
@@ -134,7 +134,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I5_LogTabShowsTheBatchLogOfTheRun()
+		public void LogTabShowsTheBatchLogOfTheRun()
 		{
 			int run = site.NewRun("Logged run");
 			Browser b = site.Open(run);
@@ -146,7 +146,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I12_HistoricalActivitiesListsTheRunsActivitiesAndCloseReturns()
+		public void HistoricalActivitiesListsTheRunsActivitiesAndCloseReturns()
 		{
 			int run = site.NewRun("History run", post: true);
 			Browser b = site.Open(run);
@@ -162,7 +162,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void I13_NextAndPreviousWalkTheLookupResults()
+		public void NextAndPreviousWalkTheLookupResults()
 		{
 			site.NewRun("Walk one");
 			site.NewRun("Walk two");

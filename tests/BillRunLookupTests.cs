@@ -40,7 +40,7 @@ namespace Welririx.Billing.Tests
 		public SiteWithRights(string rights) : base(new Dictionary<string, string> { { "BILLING_USERRIGHTS", rights } }) { }
 	}
 
-	/// <summary>Bill Run Lookup through the site, as a user in a browser (L1–L8).</summary>
+	/// <summary>Bill Run Lookup through the site, as a user in a browser.</summary>
 	public class BillRunLookupTests : IClassFixture<LookupSite>
 	{
 		internal const string Lookup = "Welririx.Billing.BillRunLookupApplet";
@@ -75,7 +75,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L1_OpensWithTheCriteriaOnlyAllAsRunTypeNoSelectAndAnEmptyGrid()
+		public void OpensWithTheCriteriaOnlyAllAsRunTypeNoSelectAndAnEmptyGrid()
 		{
 			Browser b = Open();
 			Assert.Contains("SearchPage.aspx", b.Url.AbsolutePath);
@@ -89,7 +89,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L1_WithoutRight8630_OpensNothing()
+		public void WithoutRight8630_OpensNothing()
 		{
 			using (var other = new SiteWithRights("8468"))
 			{
@@ -101,7 +101,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L2_SearchListsOnlyTheRunsMatchingEveryCriterion()
+		public void SearchListsOnlyTheRunsMatchingEveryCriterion()
 		{
 			Browser b = Open();
 			b.Click("SearchSearchButton", "PerformSearch", "", V("SearchEdit_ebInitiatedBy", "Quinn", "SearchEdit_ebBillType", "CDR"));
@@ -110,7 +110,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L3_RunNumberPopup_OpensWithTheTypedNumber_SelectWritesTheChosenKey()
+		public void RunNumberPopup_OpensWithTheTypedNumber_SelectWritesTheChosenKey()
 		{
 			Browser b = Open();
 			b.Click("SearchEdit_ebRun", "OnClickBillRunNumberPopup", "", V("SearchEdit_ebRun", "3"));
@@ -124,7 +124,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L4_BillTypePopup_SelectWritesTheBillType()
+		public void BillTypePopup_SelectWritesTheBillType()
 		{
 			Browser b = Open();
 			b.Click("SearchEdit_ebBillType", "OnClickBillTypePopup", "", V("SearchEdit_ebBillType", "Interim"));
@@ -134,7 +134,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L5_RoutePopup_ListsRoutesStartingWithTheTextButNeverTheNoneRow_SelectWritesTheRouteId()
+		public void RoutePopup_ListsRoutesStartingWithTheTextButNeverTheNoneRow_SelectWritesTheRouteId()
 		{
 			Browser b = Open();
 			b.Click("SearchEdit_ebRouteID", "OnClickRoutePopup", "", V("SearchEdit_ebRouteID", "R1"));
@@ -144,7 +144,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L6_RunTypeChangeToAll_KeepsCycleAndRouteEnabledAndFilled()
+		public void RunTypeChangeToAll_KeepsCycleAndRouteEnabledAndFilled()
 		{
 			Browser b = Open();
 			b.Click("SearchCombo_ddRunType", "OnClickRunType", "", V("SearchCombo_ddRunType", "A", "SearchEdit_ebCycle", "C1", "SearchEdit_ebRouteID", "R100"));
@@ -156,7 +156,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L7_OutputRunsIntoSingleFile_SaysComingSoon()
+		public void OutputRunsIntoSingleFile_SaysComingSoon()
 		{
 			Browser b = Open();
 			b.Click("btnOutputRunsIntoSingleFile", "OnClickOutputRunsIntoSingleFile");
@@ -167,7 +167,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void L8_ResultRowOpensItsRunInTheInfoviewer_NextAndPreviousWalkTheResults()
+		public void ResultRowOpensItsRunInTheInfoviewer_NextAndPreviousWalkTheResults()
 		{
 			Browser b = Open();
 			string run() => Regex.Match(b.Text, @"RUN # (\d+)").Groups[1].Value;

@@ -10,9 +10,9 @@ using Xunit;
 namespace Welririx.Billing.Tests
 {
 	/// <summary>
-	/// Create Bill Run through the site, as a user in a browser (C1–C9). The tests share one site, so
-	/// each bills accounts of its own: C6 cycle C1 (accounts 2–4), C9 accounts 5 and 7; C7 and C8 use
-	/// class COM, whose accounts have no charges.
+	/// Create Bill Run through the site, as a user in a browser. The tests share one site, so
+	/// each bills accounts of its own: the generate test cycle C1 (accounts 2–4), the interim test
+	/// accounts 5 and 7; the refresh and summary tests use class COM, whose accounts have no charges.
 	/// </summary>
 	public class CreateBillRunTests : IClassFixture<Site>
 	{
@@ -23,7 +23,7 @@ namespace Welririx.Billing.Tests
 		public CreateBillRunTests(Site site) { this.site = site; }
 
 		[Fact]
-		public void C1_OpensWithUnlicensedRunTypeScheduleAndSingleUtilityBillType()
+		public void OpensWithUnlicensedRunTypeScheduleAndSingleUtilityBillType()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -38,7 +38,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C2_RunTypeChangeKeepsTheFormAndOnlyScheduleEnablesStartTime()
+		public void RunTypeChangeKeepsTheFormAndOnlyScheduleEnablesStartTime()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -54,7 +54,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C3_RoutePopupListsRoutesStartingWithTypedIdAndSelectPutsTheRouteOnTheRun()
+		public void RoutePopupListsRoutesStartingWithTypedIdAndSelectPutsTheRouteOnTheRun()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -68,7 +68,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C4_AccountClassPopupSelectPutsTheCodeOnTheRun()
+		public void AccountClassPopupSelectPutsTheCodeOnTheRun()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -83,7 +83,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C5_TypedBillTypeIsMadeCanonicalOrGetsTheNotFoundMessage()
+		public void TypedBillTypeIsMadeCanonicalOrGetsTheNotFoundMessage()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -96,7 +96,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C6_GenerateChecksDatesAndCriteriaThenRunsNowOrSchedules()
+		public void GenerateChecksDatesAndCriteriaThenRunsNowOrSchedules()
 		{
 			int runs = RunCount();
 			Browser b = site.Browser();
@@ -134,7 +134,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C7_RefreshShowsAScheduledRunOrTheFinishedRunsSummary()
+		public void RefreshShowsAScheduledRunOrTheFinishedRunsSummary()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -159,7 +159,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C8_SummaryAddsAnotherRunOrOpensTheRunInTheInfoviewer()
+		public void SummaryAddsAnotherRunOrOpensTheRunInTheInfoviewer()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker);
@@ -184,7 +184,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void C9_InterimRunBillsItsOneAccountAtOnce()
+		public void InterimRunBillsItsOneAccountAtOnce()
 		{
 			Browser b = site.Browser();
 			b.Start(Moniker, 5);
