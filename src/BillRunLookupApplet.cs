@@ -147,9 +147,9 @@ namespace Welririx.Billing
 
 			// An empty operative collection means the search adds no extra where clauses beyond
 			// what the base builds from the form.
-			DBOperativeCollection oflops = new DBOperativeCollection();
+			DBOperativeCollection filters = new DBOperativeCollection();
 
-			r += base.PerformSearchAddingWhereOps(oflops);
+			r += base.PerformSearchAddingWhereOps(filters);
 
 			return r;
 		}

@@ -61,7 +61,7 @@ namespace Welririx.Billing
 			// InitView is reached through CallChildApplet with the route text as its only
 			// argument.
 			Welririx.Core.Result r = Welririx.Core.Result.Success;
-            DBOperativeCollection oflops = new DBOperativeCollection();
+            DBOperativeCollection filters = new DBOperativeCollection();
 
             // A null or blank route text adds no starting-with filter, so every route passing the
             // key filter is listed.
@@ -75,7 +75,7 @@ namespace Welririx.Billing
                         "Route.RouteId",
                         ComparisonOperator.StartsWith,
                         strRouteID);
-                    oflops.Add(conAddressRouteId);
+                    filters.Add(conAddressRouteId);
                 }
             }
 
@@ -84,9 +84,9 @@ namespace Welririx.Billing
                 "Route.RouteKey",
                 ComparisonOperator.GreaterThan,
                 1);
-            oflops.Add(conRoue);
+            filters.Add(conRoue);
 
-            r += base.InitView(true, true, PageUrl, oflops);
+            r += base.InitView(true, true, PageUrl, filters);
 
             return r;
         }
