@@ -80,11 +80,11 @@ namespace Welririx.Billing
             }
 
             // This filter is always applied, hiding routes with a key of 1 or less.
-            IDOperativeByCommonID conRoue = new IDOperativeByCommonID(m_METERMANAGEMENT_WATERProductFamily, 
+            IDOperativeByCommonID conRoute = new IDOperativeByCommonID(m_METERMANAGEMENT_WATERProductFamily, 
                 "Route.RouteKey",
                 ComparisonOperator.GreaterThan,
                 1);
-            filters.Add(conRoue);
+            filters.Add(conRoute);
 
             r += base.InitView(true, true, PageUrl, filters);
 
