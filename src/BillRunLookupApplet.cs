@@ -213,10 +213,10 @@ namespace Welririx.Billing
                 if (gst != null && gst.SelectedRows.Count > 0)
                 {
                     GridState.GridRow gstGridRow = gst.SelectedRows[0];
-                    int p_BillRunKey = Welririx.Core.Converter.CastToInt(gstGridRow.Cells["BillRun.BillRunKey"].Value);
+                    int iBillRunKey = Welririx.Core.Converter.CastToInt(gstGridRow.Cells["BillRun.BillRunKey"].Value);
                     // The value goes to the control that raised the popup (SourceID), not to a
                     // fixed edit box, and it replaces rather than adds to the running result.
-                    r = this.SetControlValue(this.VContext.SourceID, p_BillRunKey);
+                    r = this.SetControlValue(this.VContext.SourceID, iBillRunKey);
                 }
             }
 
