@@ -319,9 +319,9 @@ namespace Welririx.Billing
                 GridState gsDetail = p_SelectedRoute[0] as GridState;
                 if (gsDetail != null && gsDetail.SelectedRows.Count > 0)
                 {
-                    GridState.GridRow gsrowMRU = gsDetail.SelectedRows[0];
+                    GridState.GridRow gsrow = gsDetail.SelectedRows[0];
                     // The cell name "Route.RouteId" must match the bind in the route search grid.
-                    object objRouteID = gsrowMRU.Cells["Route.RouteId"].Value;
+                    object objRouteID = gsrow.Cells["Route.RouteId"].Value;
                     if (objRouteID != null)
                     {
                         string strRouteId = Welririx.Core.Converter.CastToString(objRouteID);
