@@ -97,7 +97,7 @@ namespace Welririx.Billing
         private const string BillsProcessedControl = "lblProcessedBillsNo";
         private const string TotalBillsControl = "lblTotalBill";
         private const string PercentProgressControl = "lblPercentageProgress";
-        private const string CanceButtonControl = "btnCancel";
+        private const string CancelButtonControl = "btnCancel";
         private const string GenerateButtonControl = "btnGenerate";
         private const string UserExceptionGrid = "grdException";
         private const string ContinueButtonControl = "btnContinue";
@@ -488,7 +488,7 @@ namespace Welririx.Billing
                 result += HaltBillRun();
                 if (result.IsSuccess)
                 {
-                    result += DisableNavigationButton(CanceButtonControl, true);
+                    result += DisableNavigationButton(CancelButtonControl, true);
                 }
             }
             return result;
@@ -673,7 +673,7 @@ namespace Welririx.Billing
         {
             Welririx.Core.Result result = Welririx.Core.Result.Success;
 
-            result += DisableNavigationButton(CanceButtonControl, false);
+            result += DisableNavigationButton(CancelButtonControl, false);
             result += DisableNavigationButton(GenerateButtonControl, false);
             result += RenderStatusTab(p_objKeys);
 
@@ -740,7 +740,7 @@ namespace Welririx.Billing
                 {
                     result += DisplayMessage("UndoBillSuccess", NullDefault.StringDefault, CmdShowMessageBox.MessageBoxType.Information);
                     result += DisableNavigationButton(GenerateButtonControl, true);
-                    result += DisableNavigationButton(CanceButtonControl, true);
+                    result += DisableNavigationButton(CancelButtonControl, true);
                     result += DisableNavigationButton(editButtonControl, true);
                     result += DisableNavigationButton(printButtonControl, true);
                 }
@@ -1145,7 +1145,7 @@ namespace Welririx.Billing
             {
                 billRunActivityKeys.Clear();
                 SaveStateValue(BillRunActivityKeys, billRunActivityKeys);
-                result += DisableNavigationButton(CanceButtonControl, false);
+                result += DisableNavigationButton(CancelButtonControl, false);
                 result += DisableNavigationButton(GenerateButtonControl, false);
                 result += RenderStatusTab();
             }
@@ -1808,7 +1808,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            result += DisableNavigationButton(CanceButtonControl, true);
+            result += DisableNavigationButton(CancelButtonControl, true);
 
             result += new Result(this,
                  AppletResultCodes.EXCEPTIONBillRun,
@@ -1827,13 +1827,13 @@ namespace Welririx.Billing
             {
                 if (billRun.Schedule.TaskStatus == BatchTaskStatus.Processing)
                 {
-                    result += DisableNavigationButton(CanceButtonControl, false);
+                    result += DisableNavigationButton(CancelButtonControl, false);
                     result += CalculateRunningValues();
                 }
                 else
                 {
                     string taskStatus = NullDefault.StringDefault;
-                    result += DisableNavigationButton(CanceButtonControl, true);
+                    result += DisableNavigationButton(CancelButtonControl, true);
 
                     if (billRun.Schedule.TaskStatus == BatchTaskStatus.Enqueued)
                     {
@@ -2257,7 +2257,7 @@ namespace Welririx.Billing
 
             IBillRun billRun = CompList.GetByID(Billrun) as IBillRun;
 
-            result += DisableNavigationButton(CanceButtonControl, true);
+            result += DisableNavigationButton(CancelButtonControl, true);
             result += DisableNavigationButton(GenerateButtonControl, true);
             result += DisableNavigationButton(ContinueButtonControl, false);
             if (result.IsSuccess) result += BindGrid(UserExceptionGrid, billRun.GetUserExceptions());
@@ -2321,7 +2321,7 @@ namespace Welririx.Billing
             }
             if (result.IsSuccess)
             {
-                result += DisableNavigationButton(CanceButtonControl, true);
+                result += DisableNavigationButton(CancelButtonControl, true);
                 result += DisableNavigationButton(GenerateButtonControl, true);
             }
             return result;
