@@ -315,7 +315,7 @@ namespace Welririx.Billing
             if (typeEditBox != null)
             {
                 // The prefix that ASP.NET places in front of "ebBillType" in its ClientID is saved
-                // for later use. SwapProgessControl joins it to the progress control ID to reach
+                // for later use. SwapProgressControl joins it to the progress control ID to reach
                 // the same naming container.
                 int i = typeEditBox.ClientID.IndexOf("ebBillType");
                 if (i > 0)
@@ -1205,7 +1205,7 @@ namespace Welririx.Billing
             // activity of previous run.
             if (Converter.StringToBoolean(Converter.CastToString(GetStateValue(ResumeMode))))
             {
-                result += SwapProgessControl();
+                result += SwapProgressControl();
             }
 
             if (result.IsSuccess)
@@ -2918,14 +2918,14 @@ namespace Welririx.Billing
                 // the historical canceled selected run or new BillRun process has been started.
                 if ((!(resumeMode)) || (billRun.IsResumeMode))
                 {
-                    result += SwapProgessControl();
+                    result += SwapProgressControl();
                 }
             }
 
             return result;
         }
 
-        private Welririx.Core.Result SwapProgessControl()
+        private Welririx.Core.Result SwapProgressControl()
         {
             Result result = Result.Success;
 
