@@ -147,7 +147,7 @@ namespace Welririx.Billing
         /// <summary>
         /// Designer variable
         /// </summary>
-        protected Welririx.UI.Web.Controls.CheckBox chkRrefreshBillMail;
+        protected Welririx.UI.Web.Controls.CheckBox chkRefreshBillMail;
 
         /// <summary>
         /// Designer variable
