@@ -294,13 +294,13 @@ namespace Welririx.Billing
         protected override Welririx.Core.Result InitialLoad(string p_TabId)
         {
             Result result = Result.Success;
-            Button historicalActivititesButton;
+            Button historicalActivitiesButton;
             if (p_TabId != null && p_TabId.Equals(TabPaneControl))
             {
-                historicalActivititesButton = FindControl("btnHistoricalActivity") as Button;
-                if (historicalActivititesButton != null)
+                historicalActivitiesButton = FindControl("btnHistoricalActivity") as Button;
+                if (historicalActivitiesButton != null)
                 {
-                    historicalActivititesButton.Visible = false;
+                    historicalActivitiesButton.Visible = false;
                 }
 
             }
