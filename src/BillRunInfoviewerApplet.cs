@@ -1490,7 +1490,7 @@ namespace Welririx.Billing
                 resultString.Append(" Finalized Accounts ");
             }
 
-            return (Converter.CastToString(resultString));
+            return (resultString.ToString());
         }
 
         private string GetTotalTimeOfBillRunActivityProcess(DateTime startDate, DateTime stopDate)
@@ -1667,7 +1667,7 @@ namespace Welririx.Billing
 
                 result += CreateTextTemplateLabel(dynamicGui,
                                          StatusSection, "lblSchedule",
-                                         "ttSchedule", 325, Converter.CastToString(scheduledInfoTrackMessage), false, true, 300, 1, lastRow, "");
+                                         "ttSchedule", 325, scheduledInfoTrackMessage, false, true, 300, 1, lastRow, "");
                 if (result.IsSuccess)
                 {
                     IList<string> controls = new List<string>() { ReCalculateButtonControl, RefreshMailToButtonControl, PostBillsButtonControl, OutputBillButtonControl };
@@ -1918,7 +1918,7 @@ namespace Welririx.Billing
                         label = FindControl(GetDecoratedName(PercentProgressControl)) as Label;
 
                         if (label != null)
-                            label.Text = Converter.CastToString(Math.Ceiling(progressPercentage) + " % progress");
+                            label.Text = Math.Ceiling(progressPercentage) + " % progress";
                         else
                             result += SetControlValueContaining(PercentProgressControl, (Math.Ceiling(progressPercentage)) + " % progress");
                     }
