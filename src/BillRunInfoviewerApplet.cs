@@ -2632,9 +2632,7 @@ namespace Welririx.Billing
                     result += billRun.Update();
                     billRun.IsResumeMode = true;
 
-                    BillRunTaskCondition taskCondition = default(BillRunTaskCondition);
-
-                    taskCondition = billRun.Schedule.Task.GetCondition<BillRunTaskCondition>(billRun.BillRunKey);
+                    BillRunTaskCondition taskCondition = billRun.Schedule.Task.GetCondition<BillRunTaskCondition>(billRun.BillRunKey);
                     taskCondition.BillRunKey = billRun.BillRunKey;
                     taskCondition.IsResumeMode = true;
                     billRun.Schedule.Task.SetCondition(taskCondition, billRun.BillRunKey);
