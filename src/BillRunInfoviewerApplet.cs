@@ -283,8 +283,7 @@ namespace Welririx.Billing
 
                 if (result.IsSuccess)
                 {
-                    ArrayList billRunActivityKeys = new ArrayList();
-                    SaveStateValue(BillRunActivityKeys, billRunActivityKeys);
+                    SaveStateValue(BillRunActivityKeys, new ArrayList());
                 }
             }
 
@@ -331,8 +330,7 @@ namespace Welririx.Billing
                 result += LoadBillRun();
                 if (result.IsSuccess)
                 {
-                    bool resumeMode = NullDefault.BoolDefault;
-                    SaveStateValue(ResumeMode, resumeMode);
+                    SaveStateValue(ResumeMode, NullDefault.BoolDefault);
                 }
             }
             else
@@ -3178,9 +3176,8 @@ namespace Welririx.Billing
             // example, 2h 5m 30s gives TotalHours 2.09, TotalMinutes 125.5 and TotalSeconds 7530,
             // which show as 2, 5 and 30 after CastToInt. Math.Abs keeps a negative span (stop
             // before start) from showing minus signs.
-            string totalTime = ServerApplication.Strings.LoadLocalString(TotalTime, this, new[] { Converter.CastToInt(Math.Abs(timeSpan.TotalHours)).ToString(),
+            return ServerApplication.Strings.LoadLocalString(TotalTime, this, new[] { Converter.CastToInt(Math.Abs(timeSpan.TotalHours)).ToString(),
                   Converter.CastToInt(Math.Abs(timeSpan.TotalMinutes) % 60).ToString(), Converter.CastToInt(Math.Abs(timeSpan.TotalSeconds) % 60).ToString() });
-            return totalTime;
         }
 
         /// <summary>
