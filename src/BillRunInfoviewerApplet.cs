@@ -3450,7 +3450,7 @@ namespace Welririx.Billing
             result = schedule.TimeSchedule.Add();
             if (result.IsSuccess)
             {
-                int timeSchTaskKey = schedule.TimeSchedule.TimeScheduleKey;
+                int timeScheduleKey = schedule.TimeSchedule.TimeScheduleKey;
 
                 if (runtype == BillRunType.UndoBillRun)
                 {
@@ -3472,7 +3472,7 @@ namespace Welririx.Billing
                     result += task.Update();
 
                     schedule.Task.TaskKey = task.TaskKey;
-                    schedule.TimeSchedule.TimeScheduleKey = timeSchTaskKey;
+                    schedule.TimeSchedule.TimeScheduleKey = timeScheduleKey;
                     // OnHold is overwritten by Active before the schedule is added, so the
                     // schedule is always saved as Active.
                     schedule.ScheduleStatus = BatchScheduleStatus.OnHold;
