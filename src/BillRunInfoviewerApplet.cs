@@ -2717,7 +2717,7 @@ namespace Welririx.Billing
                                 // Run now saves the run through Update, and PostScheduleBillRun
                                 // enqueues it after the user confirms. Otherwise only the schedule
                                 // is saved.
-                                result += RunNow == true ? billRun.Update() : (ICompoundResult)billRun.UpdateBillRunSchedule();
+                                result += RunNow == true ? billRun.Update() : billRun.UpdateBillRunSchedule();
                                 if (result.IsSuccess)
                                 {
                                     SetControlValueContaining(StartDateTimeControl, billRun.Schedule.TimeSchedule.StartingDate);
