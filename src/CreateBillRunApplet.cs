@@ -1092,7 +1092,7 @@ namespace Welririx.Billing
 							BillRunType runTypeEnum = (BillRunType)Enum.Parse(typeof(BillRunType), runType);
 							if (runTypeEnum != BillRunType.CDRBillRun)
 							{
-								result += this.IsAccountSelectionCritereaProvided(out valid);
+								result += this.IsAccountSelectionCriteriaProvided(out valid);
 								if (result.IsSuccess && !valid)
 								{
 									result += this.DisplayMessage("MISSINGAccountCriterea", NullDefault.StringDefault, CmdShowMessageBox.MessageBoxType.OkCancel);
@@ -1725,7 +1725,7 @@ namespace Welririx.Billing
 		/// At least one of cycle, route, area, class, the preselected-accounts box or billing
 		/// status must be given. The first one found ends the search.
 		/// </summary>
-		private Result IsAccountSelectionCritereaProvided( out bool p_AreAccountInputsValid)
+		private Result IsAccountSelectionCriteriaProvided( out bool p_AreAccountInputsValid)
 		{	
 			Result result = Result.Success;
 			bool IsUsed = false;
