@@ -473,9 +473,9 @@ namespace Welririx.Billing
 						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType, family, 3);
 						if (((ICollection)billTypeCollection).Count > 0)
 						{
-							IBillType revBillType = (IBillType)((IComponentCollection)billTypeCollection)[0];
-							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = ((IBillTypeBase)revBillType).BillType;
-							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = ((IBillTypeBase)revBillType).BillTypeKey;
+							IBillType billType = (IBillType)((IComponentCollection)billTypeCollection)[0];
+							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = ((IBillTypeBase)billType).BillType;
+							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = ((IBillTypeBase)billType).BillTypeKey;
 							bValid = true;
 						}
 						else if (((IBillRunBase)billRun).RunType == BillRunType.UtilityRun)
