@@ -1295,18 +1295,18 @@ namespace Welririx.Billing
 			Result result = Result.Success;
             
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
-			IBillRunActivityCollection sActivityCollection = Welririx.Core.ServerApplication.NewComponent("Welririx.Billing.BillRunActivityCollection", ((IComponent)this.CurrentUser).UserInfo) as IBillRunActivityCollection;
+			IBillRunActivityCollection activityCollection = Welririx.Core.ServerApplication.NewComponent("Welririx.Billing.BillRunActivityCollection", ((IComponent)this.CurrentUser).UserInfo) as IBillRunActivityCollection;
             
-			if (billRun != null && sActivityCollection != null)
+			if (billRun != null && activityCollection != null)
 			{
-				result += sActivityCollection.LoadBillRunActivityCollection(((IBillRunBase)billRun).BillRunKey);
+				result += activityCollection.LoadBillRunActivityCollection(((IBillRunBase)billRun).BillRunKey);
 				double runTime = NullDefault.DoubleDefault;
 				DateTime stopTime = DateTime.Now;
                 
 				// Elapsed time is only computed once the first activity record has a stop time.
 				// Otherwise runTime stays at its default and stopTime stays at the current time,
 				// so the summary shows the refresh moment as completion.
-				if( !result.IsNoDataFound && ((ICollection)sActivityCollection).Count > 0 && ((IBillRunActivityBase)(IBillRunActivity)((IComponentCollection)sActivityCollection)[0]).StopDateTime != NullDefault.DateTimeDefault)
+				if( !result.IsNoDataFound && ((ICollection)activityCollection).Count > 0 && ((IBillRunActivityBase)(IBillRunActivity)((IComponentCollection)activityCollection)[0]).StopDateTime != NullDefault.DateTimeDefault)
 				{
 					result += billRun.GetTotalTimeElapsed(ref stopTime, ref runTime);
 				}
