@@ -405,8 +405,8 @@ namespace Welririx.Billing
 		public Result OnBillTypeChange()
 		{
 			Result result = Result.Success;
-			bool p_Valid = true;
-			result += this.ValidateBillType(out p_Valid);
+			bool bValid = true;
+			result += this.ValidateBillType(out bValid);
 			return result;
 		}
 
