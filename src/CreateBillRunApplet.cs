@@ -253,17 +253,17 @@ namespace Welririx.Billing
 			// plain control id.
 			if (p_UCCID != null && p_UCCID.IndexOf(_UCCPROGRESS_ControlId) >= 0)
 			{
-				string[] Filter = new string[] { _BILLTYPE_ControlId, _DESCRIPTION_ControlId, _BILLINGTODATE_ControlId, _BILLINGFROMDATE_ControlId, _OUTPUTBILLS_ControlId, _POSTBILLS_ControlId, _PRESELECTEDACCOUNTS_ControlId, _BILLDATE_ControlId, _DUEDATE_ControlId, _BILLINGSTATUS_ControlId, _ACCOUNTCLASS_ControlId, _ACCOUNTAREA_ControlId, _ADDRESSROUTE_ControlId, _CYCLE_ControlId, _DESCRIPTION_ControlId, _STARTDATETIME_ControlId, _RUNTYPE_ControlId, "rbProcessingMethod" };
+				string[] controlIds = new string[] { _BILLTYPE_ControlId, _DESCRIPTION_ControlId, _BILLINGTODATE_ControlId, _BILLINGFROMDATE_ControlId, _OUTPUTBILLS_ControlId, _POSTBILLS_ControlId, _PRESELECTEDACCOUNTS_ControlId, _BILLDATE_ControlId, _DUEDATE_ControlId, _BILLINGSTATUS_ControlId, _ACCOUNTCLASS_ControlId, _ACCOUNTAREA_ControlId, _ADDRESSROUTE_ControlId, _CYCLE_ControlId, _DESCRIPTION_ControlId, _STARTDATETIME_ControlId, _RUNTYPE_ControlId, "rbProcessingMethod" };
                 
-				for (int i = 0; i < Filter.Length; i++)
+				for (int i = 0; i < controlIds.Length; i++)
 				{
-					if (Filter[i].Equals(_BILLTYPE_ControlId))
+					if (controlIds[i].Equals(_BILLTYPE_ControlId))
 					{
 						// Stops the bill type popup from opening even though the field is
 						// disabled.
-						result += this.Page.AddCommand(new CmdSetControlAttribute(this.GetDecoratedName(Filter[i]), "ShowPopupWhenDisabled", false));
+						result += this.Page.AddCommand(new CmdSetControlAttribute(this.GetDecoratedName(controlIds[i]), "ShowPopupWhenDisabled", false));
 					}
-					result += this.Page.AddCommand(new CmdSetControlAttribute(this.GetDecoratedName(Filter[i]), "enabled", false));
+					result += this.Page.AddCommand(new CmdSetControlAttribute(this.GetDecoratedName(controlIds[i]), "enabled", false));
 				}
 			}
 			return result;
