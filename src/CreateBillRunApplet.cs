@@ -1146,17 +1146,17 @@ namespace Welririx.Billing
                         // that call stores them.
                         if (result.IsSuccess)
                         {
-                            ((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo[(object)"CommitNumber"]);
+                            ((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
                             ((IEmployeeBase)((IBillRunBase)billRun).InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
                             ((IBillRunBase)billRun).InitiatedDateTime = DateTime.Now;
                             ((IBillRunBase)billRun).RunAverageBPM = 0;
                             ((IBillRunBase)billRun).IsCalculating = true;
                             ((IBillRunBase)billRun).RunType = (BillRunType)Enum.Parse(typeof(BillRunType), runType, true);
-                            ((IServerBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Server).ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo[(object)"ServerKey"]);
-                            ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo[(object)"TaskName"]);
+                            ((IServerBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Server).ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo["ServerKey"]);
+                            ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
                             ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskType = "1";
                             ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).Moniker = _RUNMoniker;
-                            int commitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo[(object)"CommitNumber"]);
+                            int commitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
                             result += billRun.ScheduleBillRun(commitNumber);
                         }
                         if (result.IsSuccess && int.Parse(this.GetControlValue("rbProcessingMethod").ToString()) == 0) //Run Now
@@ -1266,7 +1266,7 @@ namespace Welririx.Billing
 						{
 							if (bValidDates)
 							{
-								((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo[(object)"CommitNumber"]);
+								((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
 								((IBillRunBase)billRun).InitiatedDateTime = System.DateTime.Now;
 								((IEmployeeBase)((IBillRunBase)billRun).InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
 								((IBillRunBase)billRun).RunType = BillRunType.InterimBillRun;
@@ -1907,7 +1907,7 @@ namespace Welririx.Billing
                     IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun ;
                     if (billRun != null)
                     {
-                        ((IBillRunBase)billRun).BillType = (IBillType)(object)((IComponentCollection)collection)[0];
+                        ((IBillRunBase)billRun).BillType = (IBillType)((IComponentCollection)collection)[0];
                     }
                     else
                     {
