@@ -1156,8 +1156,7 @@ namespace Welririx.Billing
                             ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
                             ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskType = "1";
                             ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).Moniker = _RUNMoniker;
-                            int commitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
-                            result += billRun.ScheduleBillRun(commitNumber);
+                            result += billRun.ScheduleBillRun(Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]));
                         }
                         if (result.IsSuccess && int.Parse(this.GetControlValue("rbProcessingMethod").ToString()) == 0) //Run Now
                         {
