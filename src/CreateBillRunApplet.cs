@@ -1305,7 +1305,7 @@ namespace Welririx.Billing
 				// Elapsed time is only computed once the first activity record has a stop time.
 				// Otherwise runTime stays at its default and stopTime stays at the current time,
 				// so the summary shows the refresh moment as completion.
-				if( !result.IsNoDataFound && ((ICollection)activityCollection).Count > 0 && ((IBillRunActivityBase)(IBillRunActivity)((IComponentCollection)activityCollection)[0]).StopDateTime != NullDefault.DateTimeDefault)
+				if( !result.IsNoDataFound && ((ICollection)activityCollection).Count > 0 && ((IBillRunActivity)((IComponentCollection)activityCollection)[0]).StopDateTime != NullDefault.DateTimeDefault)
 				{
 					result += billRun.GetTotalTimeElapsed(ref stopTime, ref runTime);
 				}
