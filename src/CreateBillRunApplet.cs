@@ -2005,7 +2005,7 @@ namespace Welririx.Billing
                                 }
                                 else
                                 {
-                                    result += new Result(0, ResultSeverity.Error, "Null Component Bill Run" + Converter.ResultToString(result));
+                                    result += new Result(AppletResultCodes.NULLComponent, ResultSeverity.Error, "Null Component Bill Run" + Converter.ResultToString(result));
                                 }
 							}
 						}
@@ -2016,7 +2016,7 @@ namespace Welririx.Billing
 					}
 					else
 					{
-						result += new Result(0, ResultSeverity.Error, "Null Component Bill Type Collection" + Converter.ResultToString(result));
+						result += new Result(AppletResultCodes.NULLComponent, ResultSeverity.Error, "Null Component Bill Type Collection" + Converter.ResultToString(result));
 					}
                     
 					return result;
