@@ -386,7 +386,7 @@ namespace Welririx.Billing
 						{
 							// The second popup argument differs per run type: an integer for CDR,
 							// the run type name for interim, and the family as an int for utility.
-							result += this.CallChildApplet(_BILLTYPEPOPUPAPPLET_Moniker, new EventDelegate(this.OnBillTypePopupClose), new object[2] { sEntityId, 1 });
+							result += this.CallChildApplet(_BILLTYPEPOPUPAPPLET_Moniker, new EventDelegate(this.OnBillTypePopupClose), new object[2] { sEntityId, (int)BillingFamily.CDR });
 						}
 						else if (runType == BillRunType.InterimBillRun)
 						{
