@@ -394,7 +394,7 @@ namespace Welririx.Billing
 						}
 						else if (runType == BillRunType.UtilityRun)
 						{
-							result += this.CallChildApplet(_BILLTYPEPOPUPAPPLET_Moniker, new EventDelegate(this.OnBillTypePopupClose), new object[2] { sEntityId, Welririx.Core.Converter.CastToInt(BillingFamily.Utility) });
+							result += this.CallChildApplet(_BILLTYPEPOPUPAPPLET_Moniker, new EventDelegate(this.OnBillTypePopupClose), new object[2] { sEntityId, (int)BillingFamily.Utility });
 						}
 					}
 				}
