@@ -203,8 +203,8 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			if (billRun != null)
 			{
-				((IAccountBase)((IBillRunBase)billRun).Account).AccountKey = iAccountKey;
-				((IBillRunBase)billRun).RunType = BillRunType.InterimBillRun;
+				((IAccountBase)billRun.Account).AccountKey = iAccountKey;
+				billRun.RunType = BillRunType.InterimBillRun;
 			}
 
 			return result;
@@ -281,14 +281,14 @@ namespace Welririx.Billing
 			if (result.IsSuccess)
 			{
 				IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
-				((IBillRunBase)billRun).RunType = (BillRunType)Enum.Parse(typeof(BillRunType), sRunType);
+				billRun.RunType = (BillRunType)Enum.Parse(typeof(BillRunType), sRunType);
 				// CDR runs use a different bill type family and criteria control, and bill type is
 				// not required for them.
-				if (((IBillRunBase)billRun).RunType == BillRunType.CDRBillRun)
+				if (billRun.RunType == BillRunType.CDRBillRun)
 				{
 					result += this.CDRRunType();
 				}
-				else if (((IBillRunBase)billRun).RunType == BillRunType.UtilityRun || ((IBillRunBase)billRun).RunType == BillRunType.InterimBillRun)
+				else if (billRun.RunType == BillRunType.UtilityRun || billRun.RunType == BillRunType.InterimBillRun)
 				{
 					result += this.UtilityRunType(billRun);
 				}
@@ -334,7 +334,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                result += this.CallChildApplet(_INFOVIEWERAPPLET_Moniker, new EventDelegate(this.OnInfoViewerPopupClose), new object[1] { ((IBillRunBase)billRun).BillRunKey });
+                result += this.CallChildApplet(_INFOVIEWERAPPLET_Moniker, new EventDelegate(this.OnInfoViewerPopupClose), new object[1] { billRun.BillRunKey });
             }
             else
             {
@@ -422,7 +422,7 @@ namespace Welririx.Billing
             IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			// An empty bill type skips validation and leaves bValid true. Whether the field is
 			// required is left to page validation.
-			if (billRun != null && ((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType != NullDefault.StringDefault)
+			if (billRun != null && ((IBillTypeBase)billRun.BillType).BillType != NullDefault.StringDefault)
 			{
 				IBillTypeCollection billTypeCollection = this.NewComponent(_BILLTYPES_Moniker, this.CurrentUser) as IBillTypeCollection;
 				string sErrorMsgID = NullDefault.StringDefault;
@@ -430,16 +430,16 @@ namespace Welririx.Billing
 				bValid = false;
 				if (billTypeCollection != null)
 				{
-					if (((IBillRunBase)billRun).RunType == BillRunType.InterimBillRun)
+					if (billRun.RunType == BillRunType.InterimBillRun)
 					{
-						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType, "ACTIVE");
+						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)billRun.BillType).BillType, "ACTIVE");
 						if (((ICollection)billTypeCollection).Count > 0)
 						{
 							IBillType interimBillType = (IBillType)((IComponentCollection)billTypeCollection)[0];
 							if (((IBillTypeBase)interimBillType).IsInterimType)
 							{
-								((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = ((IBillTypeBase)interimBillType).BillType;
-								((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = ((IBillTypeBase)interimBillType).BillTypeKey;
+								((IBillTypeBase)billRun.BillType).BillType = ((IBillTypeBase)interimBillType).BillType;
+								((IBillTypeBase)billRun.BillType).BillTypeKey = ((IBillTypeBase)interimBillType).BillTypeKey;
 								bValid = true;
 							}
 							else
@@ -456,11 +456,11 @@ namespace Welririx.Billing
 					{
 						// Run types other than CDR and utility search with BillingFamily.None.
 						BillingFamily family;
-						if (((IBillRunBase)billRun).RunType == BillRunType.CDRBillRun)
+						if (billRun.RunType == BillRunType.CDRBillRun)
 						{
 							family = BillingFamily.CDR;
 						}
-						else if (((IBillRunBase)billRun).RunType == BillRunType.UtilityRun)
+						else if (billRun.RunType == BillRunType.UtilityRun)
 						{
 							family = BillingFamily.Utility;
 						}
@@ -470,19 +470,19 @@ namespace Welririx.Billing
 						}
 						// The first loaded bill type replaces what the user typed, so its name and
 						// key become canonical.
-						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType, family, 3);
+						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)billRun.BillType).BillType, family, 3);
 						if (((ICollection)billTypeCollection).Count > 0)
 						{
 							IBillType billType = (IBillType)((IComponentCollection)billTypeCollection)[0];
-							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = ((IBillTypeBase)billType).BillType;
-							((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = ((IBillTypeBase)billType).BillTypeKey;
+							((IBillTypeBase)billRun.BillType).BillType = ((IBillTypeBase)billType).BillType;
+							((IBillTypeBase)billRun.BillType).BillTypeKey = ((IBillTypeBase)billType).BillTypeKey;
 							bValid = true;
 						}
-						else if (((IBillRunBase)billRun).RunType == BillRunType.UtilityRun)
+						else if (billRun.RunType == BillRunType.UtilityRun)
 						{
 							result += this.DisplayMessage("UtilityBillTypeNotFound", _BILLTYPE_ControlId, CmdShowMessageBox.MessageBoxType.Ok);
 						}
-						else if (((IBillRunBase)billRun).RunType == BillRunType.CDRBillRun)
+						else if (billRun.RunType == BillRunType.CDRBillRun)
 						{
 							result += this.DisplayMessage("CDRBillTypeNotFound", _BILLTYPE_ControlId, CmdShowMessageBox.MessageBoxType.Ok);
 						}
@@ -592,7 +592,7 @@ namespace Welririx.Billing
                 string sPageTitle = "";
                 Welririx.Core.ServerApplication.Strings.LoadStringFromResourceFile(ref sPageTitle, "AddressRoutePopup_PageTitle", "Welririx.Billing");
                 // The popup receives its localized title and the currently selected route id.
-                result += this.CallChildApplet(_ROUTEPOPUPAPPLET_Moniker, new EventDelegate(this.OnRoutePopupClose), new object[2] { sPageTitle, ((IRouteBase)((IBillRunBase)billRun).Route).RouteId });
+                result += this.CallChildApplet(_ROUTEPOPUPAPPLET_Moniker, new EventDelegate(this.OnRoutePopupClose), new object[2] { sPageTitle, ((IRouteBase)billRun.Route).RouteId });
             }
             else
             {
@@ -622,7 +622,7 @@ namespace Welririx.Billing
 			if (oGridState != null && oGridState is GridState && ((GridState)oGridState).SelectedRows.Count >= 1)
 			{
 				IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
-				((IComponentCode)((IBillRunBase)billRun).AccountClass).Code = ((GridState)oGridState).SelectedRows[0].Cells.GetByInternalColumnID("Code").Value.ToString();
+				((IComponentCode)billRun.AccountClass).Code = ((GridState)oGridState).SelectedRows[0].Cells.GetByInternalColumnID("Code").Value.ToString();
 			}
 			return result;
 		}
@@ -642,7 +642,7 @@ namespace Welririx.Billing
 					IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
                     if (billRun != null)
                     {
-                        ((IRouteBase)((IBillRunBase)billRun).Route).RouteKey = routeKey;
+                        ((IRouteBase)billRun.Route).RouteKey = routeKey;
                     }
                     else
                     {
@@ -930,22 +930,22 @@ namespace Welririx.Billing
                 // saved when the popup opened.
                 if ((bool)this.GetStateValue(_INTERIMFROMMAP_BILLRUN))
                 {
-                    ((IBillRunBase)billRun).RunType = BillRunType.InterimBillRun;
+                    billRun.RunType = BillRunType.InterimBillRun;
                 }
                 else
                 {
-                    ((IBillRunBase)billRun).RunType = (BillRunType)Enum.Parse(typeof(BillRunType), Converter.CastToString(this.GetStateValue(_SELECTEDRUNTYPE)));
+                    billRun.RunType = (BillRunType)Enum.Parse(typeof(BillRunType), Converter.CastToString(this.GetStateValue(_SELECTEDRUNTYPE)));
                 }
                 
-                if (((IBillRunBase)billRun).RunType == BillRunType.InterimBillRun)
+                if (billRun.RunType == BillRunType.InterimBillRun)
                 {
-                    ((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
-                    ((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
+                    ((IBillTypeBase)billRun.BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
+                    ((IBillTypeBase)billRun.BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
                 }
                 else
                 {
-                    ((IBillTypeBase)((IBillRunBase)billRun).BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
-                    ((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
+                    ((IBillTypeBase)billRun.BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
+                    ((IBillTypeBase)billRun.BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
 
                     if (result.IsSuccess)
                     {
@@ -995,7 +995,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                result += ((IComponent)((IBillRunBase)billRun).BillType).LoadByKey();
+                result += ((IComponent)billRun.BillType).LoadByKey();
                 // A missing bill type leaves the run type unchanged.
                 if (!result.IsNoDataFound)
                 {
@@ -1013,7 +1013,7 @@ namespace Welririx.Billing
                                 result += this.Page.AddCommand(new CmdSetControlAttribute(_BILLTYPE_ControlId, "Required", true));
                                 result += this.SetControlValueContaining(_RUNTYPE_ControlId, sUtilityEnum);
                                 this.SaveStateValue(_SELECTEDRUNTYPE, sUtilityEnum);
-                                ((IBillRunBase)billRun).RunType = BillRunType.UtilityRun;
+                                billRun.RunType = BillRunType.UtilityRun;
                             }
                         }
                         else if (((IBillTypeBase)((IBillRunBase)billRun).BillType).BillingFamily == BillingFamily.CDR && this.CurrentUser.HasPurchasedServerLicense("CDR Billing") && eSelectedRunType != BillRunType.CDRBillRun)
@@ -1021,7 +1021,7 @@ namespace Welririx.Billing
                             result += this.Page.AddCommand(new CmdSetControlAttribute(_BILLTYPE_ControlId, "Required", false));
                             result += this.SetControlValueContaining(_RUNTYPE_ControlId, sCDREnum);
                             this.SaveStateValue(_SELECTEDRUNTYPE, sCDREnum);
-                            ((IBillRunBase)billRun).RunType = BillRunType.CDRBillRun;
+                            billRun.RunType = BillRunType.CDRBillRun;
                         }
                     }
                 }
@@ -1081,7 +1081,7 @@ namespace Welririx.Billing
 			if (billRun != null)
 			{
 				bool bValidDates;
-				result += this.ValidateDates(((IBillRunBase)billRun).BillDate, ((IBillRunBase)billRun).DueDate, _DUEDATE_ControlId, "InvalidDueDate", out bValidDates);
+				result += this.ValidateDates(billRun.BillDate, billRun.DueDate, _DUEDATE_ControlId, "InvalidDueDate", out bValidDates);
 				if (result.IsSuccess)
 				{
 					if (bValidDates)
@@ -1100,8 +1100,8 @@ namespace Welririx.Billing
 							}
 							else
 							{
-								((IBillRunBase)billRun).BillingPeriodFromDate = Welririx.Core.ServerApplication.GetDateNow();
-								((IBillRunBase)billRun).BillingPeriodToDate = Welririx.Core.ServerApplication.GetDateNow();
+								billRun.BillingPeriodFromDate = Welririx.Core.ServerApplication.GetDateNow();
+								billRun.BillingPeriodToDate = Welririx.Core.ServerApplication.GetDateNow();
 								valid = true;
 							}
 						}
@@ -1146,32 +1146,32 @@ namespace Welririx.Billing
                         // that call stores them.
                         if (result.IsSuccess)
                         {
-                            ((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
-                            ((IEmployeeBase)((IBillRunBase)billRun).InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
-                            ((IBillRunBase)billRun).InitiatedDateTime = DateTime.Now;
-                            ((IBillRunBase)billRun).RunAverageBPM = 0;
-                            ((IBillRunBase)billRun).IsCalculating = true;
-                            ((IBillRunBase)billRun).RunType = (BillRunType)Enum.Parse(typeof(BillRunType), runType, true);
-                            ((IServerBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Server).ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo["ServerKey"]);
-                            ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
-                            ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).TaskType = "1";
-                            ((ITaskBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).Task).Moniker = _RUNMoniker;
+                            billRun.CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
+                            ((IEmployeeBase)billRun.InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
+                            billRun.InitiatedDateTime = DateTime.Now;
+                            billRun.RunAverageBPM = 0;
+                            billRun.IsCalculating = true;
+                            billRun.RunType = (BillRunType)Enum.Parse(typeof(BillRunType), runType, true);
+                            ((IServerBase)((IScheduleBase)billRun.Schedule).Server).ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo["ServerKey"]);
+                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
+                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).TaskType = "1";
+                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).Moniker = _RUNMoniker;
                             result += billRun.ScheduleBillRun(Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]));
                         }
                         if (result.IsSuccess && int.Parse(this.GetControlValue("rbProcessingMethod").ToString()) == 0) //Run Now
                         {
                             // Enqueued only after the schedule is stored, so the batch manager
                             // receives a saved schedule.
-                            BatchManagerProxy.EnqueueWelririxBatchTask(((IBillRunBase)billRun).Schedule);
+                            BatchManagerProxy.EnqueueWelririxBatchTask(billRun.Schedule);
                         }
                         if (result.IsSuccess)
                         {
                             // The start time shown and in the confirmation is the stored one. For
                             // run now this is the time of the click.
-                            result += this.SetControlValueContaining(_STARTDATETIME_ControlId, ((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).StartingDate);
+                            result += this.SetControlValueContaining(_STARTDATETIME_ControlId, ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate);
                             string localresource = "SUCCESSFULLScheduled";
                             result += this.LoadLocalString(ref localresource, localresource);
-                            result += this.OpenMessageBox(localresource + ((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).StartingDate, CmdShowMessageBox.MessageBoxType.OkCancel);
+                            result += this.OpenMessageBox(localresource + ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate, CmdShowMessageBox.MessageBoxType.OkCancel);
                         }
                     }
                 }
@@ -1194,9 +1194,9 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                ((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).StartingDate = DateTime.Now;
-                ((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
-                ((IScheduleBase)((IBillRunBase)billRun).Schedule).ScheduleStatus = BatchScheduleStatus.Active;
+                ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate = DateTime.Now;
+                ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
+                ((IScheduleBase)billRun.Schedule).ScheduleStatus = BatchScheduleStatus.Active;
             }
             else
             {
@@ -1225,9 +1225,9 @@ namespace Welririx.Billing
 					result += schedule.VerifyScheduleDate(ref schedule);
 					if (result.IsSuccess)
 					{
-						((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).StartingDate = schedule;
-						((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
-						((ITimeScheduleBase)((IScheduleBase)((IBillRunBase)billRun).Schedule).TimeSchedule).WeekOfMonth = WeekOfMonth.NA;
+						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate = schedule;
+						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
+						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).WeekOfMonth = WeekOfMonth.NA;
 					}
 				}
 				else
@@ -1254,7 +1254,7 @@ namespace Welririx.Billing
 			if(result.IsSuccess)
 			{
 				bool bValidDates;
-				result += this.ValidateDates(((IBillRunBase)billRun).BillDate,((IBillRunBase)billRun).DueDate,_DUEDATE_ControlId,"InvalidDueDate",out bValidDates);
+				result += this.ValidateDates(billRun.BillDate,billRun.DueDate,_DUEDATE_ControlId,"InvalidDueDate",out bValidDates);
 				if( result.IsSuccess )
 				{
 					if( bValidDates )	
@@ -1265,10 +1265,10 @@ namespace Welririx.Billing
 						{
 							if (bValidDates)
 							{
-								((IBillRunBase)billRun).CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
-								((IBillRunBase)billRun).InitiatedDateTime = System.DateTime.Now;
-								((IEmployeeBase)((IBillRunBase)billRun).InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
-								((IBillRunBase)billRun).RunType = BillRunType.InterimBillRun;
+								billRun.CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
+								billRun.InitiatedDateTime = System.DateTime.Now;
+								((IEmployeeBase)billRun.InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
+								billRun.RunType = BillRunType.InterimBillRun;
 								
 								result += billRun.ProcessInterimBillRunForAccount();
 								if (result.IsSuccess)
@@ -1298,7 +1298,7 @@ namespace Welririx.Billing
             
 			if (billRun != null && activityCollection != null)
 			{
-				result += activityCollection.LoadBillRunActivityCollection(((IBillRunBase)billRun).BillRunKey);
+				result += activityCollection.LoadBillRunActivityCollection(billRun.BillRunKey);
 				double runTime = NullDefault.DoubleDefault;
 				DateTime stopTime = DateTime.Now;
                 
@@ -1355,11 +1355,11 @@ namespace Welririx.Billing
 				result += ((IComponent)billRun).LoadByKey();
 				// These invocation statuses count as a finished run and jump straight to the
 				// summary page with elapsed and completion times.
-				if (((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Succeeded || ((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.TimedOut || ((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedMaxTimes || ((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Canceled || ((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Rescheduled)
+				if (((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Succeeded || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.TimedOut || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedMaxTimes || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Canceled || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Rescheduled)
 				{
 					result += this.CalculateCompletedValues();
 				}
-				else if (((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedWillRetry || ((IScheduleBase)((IBillRunBase)billRun).Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.InProcess)
+				else if (((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedWillRetry || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.InProcess)
 				{
 					result += this.ProcessError();
 				}
@@ -1434,7 +1434,7 @@ namespace Welririx.Billing
             {
                 // Only an active task keeps Cancel enabled and shows live counts. Every other task
                 // status disables Cancel.
-                if (((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Active)
+                if (((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Active)
                 {
                     result += this.DisableNavigationButton(_NAVBAR_ControlId,_NAVBARCancel_ControlId,false);
                     result += this.CalculateRunningValues();
@@ -1443,17 +1443,17 @@ namespace Welririx.Billing
                 {
                     string sStatus = NullDefault.StringDefault;
                     result += this.DisableNavigationButton(_NAVBAR_ControlId,_NAVBARCancel_ControlId,true);
-                    if( ((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Complete || ((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Initializing || ((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.NA)
+                    if( ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Complete || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Initializing || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.NA)
                     {
                         // Complete, Initializing and NA all show the scheduled text. Bill counts
                         // are reset to the int default below.
                         sStatus = " ...Scheduled.";
                     }
-                    else if(((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Initializing)
+                    else if(((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Initializing)
                     {
                         sStatus = "Intializing...";
                     }
-                    else if(((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Halted || ((IScheduleBase)((IBillRunBase)billRun).Schedule).TaskStatus == BatchTaskStatus.Halting)
+                    else if(((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Halted || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Halting)
                     {
                         sStatus = "Halting...";
                     }
@@ -1482,23 +1482,23 @@ namespace Welririx.Billing
 
                 // Counts are only shown once the batch has reported a total. Until then the label
                 // reads "Running...".
-                if (result.IsSuccess && ((IBillRunBase)billRun).TotalNumberOfBills > 0)
+                if (result.IsSuccess && billRun.TotalNumberOfBills > 0)
                 {
-                    result += this.SetControlValueContaining(_BILLSPERMINUTE_ControlId, ((IBillRunBase)billRun).RunAverageBPM);
-                    result += this.SetControlValueContaining(_BILLSPROCESSED_ControlId, ((IBillRunBase)billRun).NumberOfBillsInRun);
-                    result += this.SetControlValueContaining(_TOTALBILLS_ControlId, ((IBillRunBase)billRun).TotalNumberOfBills);
+                    result += this.SetControlValueContaining(_BILLSPERMINUTE_ControlId, billRun.RunAverageBPM);
+                    result += this.SetControlValueContaining(_BILLSPROCESSED_ControlId, billRun.NumberOfBillsInRun);
+                    result += this.SetControlValueContaining(_TOTALBILLS_ControlId, billRun.TotalNumberOfBills);
 
                     double percentProgress = NullDefault.DoubleDefault;
-                    if (((IBillRunBase)billRun).TotalNumberOfBills > 0)
+                    if (billRun.TotalNumberOfBills > 0)
                     {
                         // Percent is bills done over total bills times 100. For example, 45 of 180
                         // gives 25. A total of zero never reaches this division because of the
                         // checks above.
-                        percentProgress = Converter.CastToDouble(((IBillRunBase)billRun).NumberOfBillsInRun) / Converter.CastToDouble(((IBillRunBase)billRun).TotalNumberOfBills) * 100 ;
+                        percentProgress = Converter.CastToDouble(billRun.NumberOfBillsInRun) / Converter.CastToDouble(billRun.TotalNumberOfBills) * 100 ;
                     }
                     // When the total equals the int default, the percentage is forced to 100
                     // regardless of the division result.
-                    if (((IBillRunBase)billRun).TotalNumberOfBills.Equals(NullDefault.IntDefault))
+                    if (billRun.TotalNumberOfBills.Equals(NullDefault.IntDefault))
                     {
                         percentProgress = 100;
                     }
@@ -1801,7 +1801,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			if (billRun != null)
 			{
-				if (((IComponentCode)((IRouteBase)((IBillRunBase)billRun).Route).ReadingCycle).Code.Equals(((IComponentCode)((IBillRunBase)billRun).BillingCycle).Code))
+				if (((IComponentCode)((IRouteBase)billRun.Route).ReadingCycle).Code.Equals(((IComponentCode)billRun.BillingCycle).Code))
 				{
 					bIsValid = true;
 				}
@@ -1906,7 +1906,7 @@ namespace Welririx.Billing
                     IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun ;
                     if (billRun != null)
                     {
-                        ((IBillRunBase)billRun).BillType = (IBillType)((IComponentCollection)collection)[0];
+                        billRun.BillType = (IBillType)((IComponentCollection)collection)[0];
                     }
                     else
                     {
@@ -1947,11 +1947,11 @@ namespace Welririx.Billing
                 
 					CheckBox cbPreselected = this.FindControl<CheckBox>(_PRESELECTEDACCOUNTS_ControlId);
 
-					if (((IBillRunBase)billRun).RunType == BillRunType.InterimBillRun)
+					if (billRun.RunType == BillRunType.InterimBillRun)
 					{
 						// A key of 1 or less is treated as no bill type chosen, so the first
 						// interim type is filled in.
-						if (((IBillTypeBase)((IBillRunBase)billRun).BillType).BillTypeKey <= 1)
+						if (((IBillTypeBase)billRun.BillType).BillTypeKey <= 1)
 						{
 							result += this.AssignFirstInterimBillType();
 						}
@@ -1962,7 +1962,7 @@ namespace Welririx.Billing
 							// and locked.
 							cbPreselected.Checked = true;
 							cbPreselected.Enabled = false;
-							((IBillRunBase)billRun).IsPreselected = true;
+							billRun.IsPreselected = true;
 						}
 					}
 					else
@@ -1970,7 +1970,7 @@ namespace Welririx.Billing
 						if (cbPreselected != null)
 						{
 							cbPreselected.Checked = false;
-							((IBillRunBase)billRun).IsPreselected = false;
+							billRun.IsPreselected = false;
 							cbPreselected.Enabled = true;
 							result += this.SetControlAttribute(_PRESELECTEDACCOUNTS_ControlId, "Enabled", true);
 						}
@@ -2001,7 +2001,7 @@ namespace Welririx.Billing
 								IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
                                 if (billRun != null)
                                 {
-                                    result += ((IComponent)((IBillRunBase)billRun).BillType).CopyFrom(((IComponentCollection)billTypeCollection)[0]);
+                                    result += ((IComponent)billRun.BillType).CopyFrom(((IComponentCollection)billTypeCollection)[0]);
                                 }
                                 else
                                 {
