@@ -422,7 +422,7 @@ namespace Welririx.Billing
             IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			// An empty bill type skips validation and leaves bValid true. Whether the field is
 			// required is left to page validation.
-			if (billRun != null && ((IBillTypeBase)billRun.BillType).BillType != NullDefault.StringDefault)
+			if (billRun != null && billRun.BillType.BillType != NullDefault.StringDefault)
 			{
 				IBillTypeCollection billTypeCollection = this.NewComponent(_BILLTYPES_Moniker, this.CurrentUser) as IBillTypeCollection;
 				string sErrorMsgID = NullDefault.StringDefault;
@@ -432,14 +432,14 @@ namespace Welririx.Billing
 				{
 					if (billRun.RunType == BillRunType.InterimBillRun)
 					{
-						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)billRun.BillType).BillType, "ACTIVE");
+						result += billTypeCollection.LoadBillTypes(billRun.BillType.BillType, "ACTIVE");
 						if (((ICollection)billTypeCollection).Count > 0)
 						{
 							IBillType interimBillType = (IBillType)((IComponentCollection)billTypeCollection)[0];
-							if (((IBillTypeBase)interimBillType).IsInterimType)
+							if (interimBillType.IsInterimType)
 							{
-								((IBillTypeBase)billRun.BillType).BillType = ((IBillTypeBase)interimBillType).BillType;
-								((IBillTypeBase)billRun.BillType).BillTypeKey = ((IBillTypeBase)interimBillType).BillTypeKey;
+								billRun.BillType.BillType = interimBillType.BillType;
+								billRun.BillType.BillTypeKey = interimBillType.BillTypeKey;
 								bValid = true;
 							}
 							else
@@ -470,12 +470,12 @@ namespace Welririx.Billing
 						}
 						// The first loaded bill type replaces what the user typed, so its name and
 						// key become canonical.
-						result += billTypeCollection.LoadBillTypes(((IBillTypeBase)billRun.BillType).BillType, family, 3);
+						result += billTypeCollection.LoadBillTypes(billRun.BillType.BillType, family, 3);
 						if (((ICollection)billTypeCollection).Count > 0)
 						{
 							IBillType billType = (IBillType)((IComponentCollection)billTypeCollection)[0];
-							((IBillTypeBase)billRun.BillType).BillType = ((IBillTypeBase)billType).BillType;
-							((IBillTypeBase)billRun.BillType).BillTypeKey = ((IBillTypeBase)billType).BillTypeKey;
+							billRun.BillType.BillType = billType.BillType;
+							billRun.BillType.BillTypeKey = billType.BillTypeKey;
 							bValid = true;
 						}
 						else if (billRun.RunType == BillRunType.UtilityRun)
@@ -939,13 +939,13 @@ namespace Welririx.Billing
                 
                 if (billRun.RunType == BillRunType.InterimBillRun)
                 {
-                    ((IBillTypeBase)billRun.BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
-                    ((IBillTypeBase)billRun.BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
+                    billRun.BillType.BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
+                    billRun.BillType.BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
                 }
                 else
                 {
-                    ((IBillTypeBase)billRun.BillType).BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
-                    ((IBillTypeBase)billRun.BillType).BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
+                    billRun.BillType.BillType = Converter.CastToString(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
+                    billRun.BillType.BillTypeKey = Converter.CastToInt(p_gState.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
 
                     if (result.IsSuccess)
                     {
@@ -1951,7 +1951,7 @@ namespace Welririx.Billing
 					{
 						// A key of 1 or less is treated as no bill type chosen, so the first
 						// interim type is filled in.
-						if (((IBillTypeBase)billRun.BillType).BillTypeKey <= 1)
+						if (billRun.BillType.BillTypeKey <= 1)
 						{
 							result += this.AssignFirstInterimBillType();
 						}
