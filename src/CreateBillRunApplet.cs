@@ -1152,10 +1152,10 @@ namespace Welririx.Billing
                             billRun.RunAverageBPM = 0;
                             billRun.IsCalculating = true;
                             billRun.RunType = (BillRunType)Enum.Parse(typeof(BillRunType), runType, true);
-                            ((IServerBase)((IScheduleBase)billRun.Schedule).Server).ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo["ServerKey"]);
-                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
-                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).TaskType = "1";
-                            ((ITaskBase)((IScheduleBase)billRun.Schedule).Task).Moniker = _RUNMoniker;
+                            billRun.Schedule.Server.ServerKey = Converter.CastToInt(BillingBatchManagerConfigInfo["ServerKey"]);
+                            billRun.Schedule.Task.TaskName = Converter.CastToString(BillingBatchManagerConfigInfo["TaskName"]);
+                            billRun.Schedule.Task.TaskType = "1";
+                            billRun.Schedule.Task.Moniker = _RUNMoniker;
                             result += billRun.ScheduleBillRun(Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]));
                         }
                         if (result.IsSuccess && int.Parse(this.GetControlValue("rbProcessingMethod").ToString()) == 0) //Run Now
@@ -1168,10 +1168,10 @@ namespace Welririx.Billing
                         {
                             // The start time shown and in the confirmation is the stored one. For
                             // run now this is the time of the click.
-                            result += this.SetControlValueContaining(_STARTDATETIME_ControlId, ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate);
+                            result += this.SetControlValueContaining(_STARTDATETIME_ControlId, billRun.Schedule.TimeSchedule.StartingDate);
                             string localresource = "SUCCESSFULLScheduled";
                             result += this.LoadLocalString(ref localresource, localresource);
-                            result += this.OpenMessageBox(localresource + ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate, CmdShowMessageBox.MessageBoxType.OkCancel);
+                            result += this.OpenMessageBox(localresource + billRun.Schedule.TimeSchedule.StartingDate, CmdShowMessageBox.MessageBoxType.OkCancel);
                         }
                     }
                 }
@@ -1194,9 +1194,9 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate = DateTime.Now;
-                ((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
-                ((IScheduleBase)billRun.Schedule).ScheduleStatus = BatchScheduleStatus.Active;
+                billRun.Schedule.TimeSchedule.StartingDate = DateTime.Now;
+                billRun.Schedule.TimeSchedule.ScheduleType = TimeScheduleType.OnceOnly;
+                billRun.Schedule.ScheduleStatus = BatchScheduleStatus.Active;
             }
             else
             {
@@ -1225,9 +1225,9 @@ namespace Welririx.Billing
 					result += schedule.VerifyScheduleDate(ref schedule);
 					if (result.IsSuccess)
 					{
-						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).StartingDate = schedule;
-						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).ScheduleType = TimeScheduleType.OnceOnly;
-						((ITimeScheduleBase)((IScheduleBase)billRun.Schedule).TimeSchedule).WeekOfMonth = WeekOfMonth.NA;
+						billRun.Schedule.TimeSchedule.StartingDate = schedule;
+						billRun.Schedule.TimeSchedule.ScheduleType = TimeScheduleType.OnceOnly;
+						billRun.Schedule.TimeSchedule.WeekOfMonth = WeekOfMonth.NA;
 					}
 				}
 				else
@@ -1355,11 +1355,11 @@ namespace Welririx.Billing
 				result += ((IComponent)billRun).LoadByKey();
 				// These invocation statuses count as a finished run and jump straight to the
 				// summary page with elapsed and completion times.
-				if (((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Succeeded || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.TimedOut || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedMaxTimes || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Canceled || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.Rescheduled)
+				if (billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Succeeded || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.TimedOut || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.FailedMaxTimes || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Canceled || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Rescheduled)
 				{
 					result += this.CalculateCompletedValues();
 				}
-				else if (((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.FailedWillRetry || ((IScheduleBase)billRun.Schedule).LastInvocationStatus == BatchTaskLastInvocationStatus.InProcess)
+				else if (billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.FailedWillRetry || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.InProcess)
 				{
 					result += this.ProcessError();
 				}
@@ -1434,7 +1434,7 @@ namespace Welririx.Billing
             {
                 // Only an active task keeps Cancel enabled and shows live counts. Every other task
                 // status disables Cancel.
-                if (((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Active)
+                if (billRun.Schedule.TaskStatus == BatchTaskStatus.Active)
                 {
                     result += this.DisableNavigationButton(_NAVBAR_ControlId,_NAVBARCancel_ControlId,false);
                     result += this.CalculateRunningValues();
@@ -1443,17 +1443,17 @@ namespace Welririx.Billing
                 {
                     string sStatus = NullDefault.StringDefault;
                     result += this.DisableNavigationButton(_NAVBAR_ControlId,_NAVBARCancel_ControlId,true);
-                    if( ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Complete || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Initializing || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.NA)
+                    if( billRun.Schedule.TaskStatus == BatchTaskStatus.Complete || billRun.Schedule.TaskStatus == BatchTaskStatus.Initializing || billRun.Schedule.TaskStatus == BatchTaskStatus.NA)
                     {
                         // Complete, Initializing and NA all show the scheduled text. Bill counts
                         // are reset to the int default below.
                         sStatus = " ...Scheduled.";
                     }
-                    else if(((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Initializing)
+                    else if(billRun.Schedule.TaskStatus == BatchTaskStatus.Initializing)
                     {
                         sStatus = "Intializing...";
                     }
-                    else if(((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Halted || ((IScheduleBase)billRun.Schedule).TaskStatus == BatchTaskStatus.Halting)
+                    else if(billRun.Schedule.TaskStatus == BatchTaskStatus.Halted || billRun.Schedule.TaskStatus == BatchTaskStatus.Halting)
                     {
                         sStatus = "Halting...";
                     }
