@@ -203,7 +203,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			if (billRun != null)
 			{
-				((IAccountBase)billRun.Account).AccountKey = iAccountKey;
+				billRun.Account.AccountKey = iAccountKey;
 				billRun.RunType = BillRunType.InterimBillRun;
 			}
 
@@ -592,7 +592,7 @@ namespace Welririx.Billing
                 string sPageTitle = "";
                 Welririx.Core.ServerApplication.Strings.LoadStringFromResourceFile(ref sPageTitle, "AddressRoutePopup_PageTitle", "Welririx.Billing");
                 // The popup receives its localized title and the currently selected route id.
-                result += this.CallChildApplet(_ROUTEPOPUPAPPLET_Moniker, new EventDelegate(this.OnRoutePopupClose), new object[2] { sPageTitle, ((IRouteBase)billRun.Route).RouteId });
+                result += this.CallChildApplet(_ROUTEPOPUPAPPLET_Moniker, new EventDelegate(this.OnRoutePopupClose), new object[2] { sPageTitle, billRun.Route.RouteId });
             }
             else
             {
@@ -622,7 +622,7 @@ namespace Welririx.Billing
 			if (oGridState != null && oGridState is GridState && ((GridState)oGridState).SelectedRows.Count >= 1)
 			{
 				IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
-				((IComponentCode)billRun.AccountClass).Code = ((GridState)oGridState).SelectedRows[0].Cells.GetByInternalColumnID("Code").Value.ToString();
+				billRun.AccountClass.Code = ((GridState)oGridState).SelectedRows[0].Cells.GetByInternalColumnID("Code").Value.ToString();
 			}
 			return result;
 		}
@@ -642,7 +642,7 @@ namespace Welririx.Billing
 					IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
                     if (billRun != null)
                     {
-                        ((IRouteBase)billRun.Route).RouteKey = routeKey;
+                        billRun.Route.RouteKey = routeKey;
                     }
                     else
                     {
@@ -995,7 +995,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                result += ((IComponent)billRun.BillType).LoadByKey();
+                result += billRun.BillType.LoadByKey();
                 // A missing bill type leaves the run type unchanged.
                 if (!result.IsNoDataFound)
                 {
@@ -1147,7 +1147,7 @@ namespace Welririx.Billing
                         if (result.IsSuccess)
                         {
                             billRun.CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
-                            ((IEmployeeBase)billRun.InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
+                            billRun.InitiatedBy.EmployeeID = ((IAccessUserBase)this.CurrentUser).Employee.EmployeeID;
                             billRun.InitiatedDateTime = DateTime.Now;
                             billRun.RunAverageBPM = 0;
                             billRun.IsCalculating = true;
@@ -1267,7 +1267,7 @@ namespace Welririx.Billing
 							{
 								billRun.CommitNumber = Converter.CastToInt(BillingBatchManagerConfigInfo["CommitNumber"]);
 								billRun.InitiatedDateTime = System.DateTime.Now;
-								((IEmployeeBase)billRun.InitiatedBy).EmployeeID = ((IEmployeeBase)((IAccessUserBase)this.CurrentUser).Employee).EmployeeID;
+								billRun.InitiatedBy.EmployeeID = ((IAccessUserBase)this.CurrentUser).Employee.EmployeeID;
 								billRun.RunType = BillRunType.InterimBillRun;
 								
 								result += billRun.ProcessInterimBillRunForAccount();
@@ -1801,7 +1801,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			if (billRun != null)
 			{
-				if (((IComponentCode)((IRouteBase)billRun.Route).ReadingCycle).Code.Equals(((IComponentCode)billRun.BillingCycle).Code))
+				if (billRun.Route.ReadingCycle.Code.Equals(billRun.BillingCycle.Code))
 				{
 					bIsValid = true;
 				}
@@ -2001,7 +2001,7 @@ namespace Welririx.Billing
 								IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
                                 if (billRun != null)
                                 {
-                                    result += ((IComponent)billRun.BillType).CopyFrom(((IComponentCollection)billTypeCollection)[0]);
+                                    result += billRun.BillType.CopyFrom(((IComponentCollection)billTypeCollection)[0]);
                                 }
                                 else
                                 {
