@@ -1352,7 +1352,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
 			if (billRun != null)
 			{
-				result += ((IComponent)billRun).LoadByKey();
+				result += billRun.LoadByKey();
 				// These invocation statuses count as a finished run and jump straight to the
 				// summary page with elapsed and completion times.
 				if (billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Succeeded || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.TimedOut || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.FailedMaxTimes || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Canceled || billRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Rescheduled)
@@ -1533,9 +1533,9 @@ namespace Welririx.Billing
 
             if (billRun != null)
             {
-                if (!((IReadOnlyComponent)billRun).IsLoaded)
+                if (!billRun.IsLoaded)
                 {
-                    result += ((IComponent)billRun).LoadByKey();
+                    result += billRun.LoadByKey();
                 }
                 result += billRun.HaltThisRun(ref errormsg, ref halted);
 
@@ -1824,7 +1824,7 @@ namespace Welririx.Billing
 			IBillRun billRun = this.CompList.GetByID(_BILLRUN) as IBillRun;
             if (billRun != null)
             {
-                result += ((IReadOnlyComponent)billRun).Clear();
+                result += billRun.Clear();
             }
             else
             {
