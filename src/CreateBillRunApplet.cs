@@ -1000,7 +1000,6 @@ namespace Welririx.Billing
                 if (!result.IsNoDataFound)
                 {
                     string sUtilityEnum = Enum.GetName(typeof(BillRunType), BillRunType.UtilityRun);
-                    string sInterimEnum = Enum.GetName(typeof(BillRunType), BillRunType.InterimBillRun);
                     string sCDREnum = Enum.GetName(typeof(BillRunType), BillRunType.CDRBillRun);
                     string sSelectedRunType = Converter.CastToString(this.GetStateValue(_SELECTEDRUNTYPE));
                     BillRunType eSelectedRunType = (BillRunType)Enum.Parse(typeof(BillRunType), sSelectedRunType);
@@ -1628,7 +1627,6 @@ namespace Welririx.Billing
 		private Result DisplayMessage(string p_sMessageID, string p_sControlID, CmdShowMessageBox.MessageBoxType p_eBoxType)
 		{
 			Result result = Result.Success;
-			BillingCommonApplet commonApplet = new BillingCommonApplet();
 			string sMessage = NullDefault.StringDefault;
 
             result += Welririx.Core.ServerApplication.Strings.LoadLocalString(ref sMessage, this, p_sMessageID);
